@@ -1,0 +1,13 @@
+using Xamarin.Forms;
+
+namespace BrareRix
+{
+    public partial class MainPage : ContentPage
+    {
+        public MainPage()
+        {
+            // Loads the layout declared in MainPage.xaml.
+            InitializeComponent();
+        }
+    }
+}

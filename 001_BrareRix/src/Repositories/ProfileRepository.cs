@@ -1,0 +1,35 @@
+using System.Threading.Tasks;
+using Flurl;
+using BrareRix.CommandResults;
+using BrareRix.Helper;
+using BrareRix.Infrastructure;
+
+namespace BrareRix.Repositories
+{
+    /// <summary>
+    /// Profile reads and updates both go to the same endpoint, with GET for reading and PUT for
+    /// updating.
+    /// </summary>
+    public class ProfileRepository : BaseRepository, IProfileRepository
+    {
+        static string BASE_PROFILE_API = AppConstants.ApiBaseUrl + $"/api/profile";
+
+        public async Task<UserResponse> GetCurrentProfile()
+        {
+            var response = await DoGet<UserResponse>(BASE_PROFILE_API);
+
+            return response;
+        }
+
+        /// <summary>
+        /// model is serialised as JSON as-is, and its shape must match what the profile endpoint
+        /// expects.
+        /// </summary>
+        public async Task<ApiResponse> UpdateProfile(object model)
+        {
+            var response = await DoPut<ApiResponse>(BASE_PROFILE_API, model);
+
+            return response;
+        }
+    }
+}

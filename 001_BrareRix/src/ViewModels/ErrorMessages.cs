@@ -1,0 +1,7 @@
+namespace BrareRix.ViewModels
+{
+    public class ErrorMessages
+    {
+        public string ErrorMessage { get; set; }
+    }
+}

@@ -1,0 +1,40 @@
+using System.Threading.Tasks;
+using BrareRix.ViewModels.Base;
+using MvvmCross.Core.Navigation;
+using BrareRix.Services;
+using Xamarin.Forms;
+
+namespace BrareRix.ViewModels
+{
+    /// <summary>
+    /// Shows an embedded feedback form. The page is given only the form address held in
+    /// EmbeddedHtmlText.
+    /// </summary>
+    public class FeedbackViewModel : BaseViewModel
+    {
+        /// <summary>
+        /// The view loads this value as a web address, even though the property name says HTML.
+        /// </summary>
+        private string mEmbeddedHtmlText = "https://forms.example/feedback";
+        public string EmbeddedHtmlText
+        {
+            get => mEmbeddedHtmlText;
+            set => SetProperty(ref mEmbeddedHtmlText, value);
+        }
+
+        public FeedbackViewModel(IMvxNavigationService navigationService, IDialogService dialogService) : base(navigationService, dialogService)
+        {
+            
+        }
+
+        public override void Prepare()
+        {
+            base.Prepare();
+        }
+
+        public override Task Initialize()
+        {
+            return base.Initialize();
+        }
+    }
+}

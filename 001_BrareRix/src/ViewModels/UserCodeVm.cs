@@ -1,0 +1,7 @@
+namespace BrareRix.ViewModels
+{
+    public class UserCodeVm
+    {
+        public string EmailId { get; set; }
+    }
+}
