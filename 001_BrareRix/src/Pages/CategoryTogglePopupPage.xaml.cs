@@ -33,6 +33,19 @@ namespace BrareRix.Pages
             }
         }
 
+        /// <summary>
+        /// A picked suggestion switches its category on, in whichever view model the popup serves.
+        /// </summary>
+        void AutoComplete_SelectionChanged(object sender, Syncfusion.SfAutoComplete.XForms.SelectionChangedEventArgs e)
+        {
+            var categories = (BindingContext as CashflowByCategoryViewModel)?.Categories ?? (BindingContext as ConfigureBudgetViewModel)?.Categories;
+            var item = categories?.FirstOrDefault(c => c.Category == e.Value as string);
+            if (item != null)
+            {
+                item.IsActive = true;
+            }
+        }
+
         void Handle_BindingContextChanged(object sender, System.EventArgs e)
         {
             var @switch = sender as Switch;

@@ -1,5 +1,4 @@
 using MvvmCross.Forms.Views.Attributes;
-using BrareRix.Component;
 using BrareRix.Pages.Base;
 using BrareRix.ViewModels;
 using System.Collections.Generic;

@@ -1,10 +1,7 @@
 using MvvmCross.Core.ViewModels;
-using MvvmCross.Forms.Presenter.Core;
 using MvvmCross.Forms.Views.Attributes;
-using BrareRix.Component;
 using BrareRix.Models;
 using BrareRix.Pages.Base;
-using BrareRix.Utilities.CustomControl;
 using BrareRix.ViewModels;
 using Rg.Plugins.Popup.Extensions;
 using System;

@@ -1,7 +1,6 @@
 using BrareRix.Models;
 using BrareRix.Pages.Base;
 using BrareRix.ViewModels;
-using RealControls;
 
 using MvvmCross.Forms.Views.Attributes;
 

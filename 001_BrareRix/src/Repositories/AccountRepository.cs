@@ -7,6 +7,7 @@ using Rg.Plugins.Popup.Services;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace BrareRix.Repositories
 {
@@ -50,7 +51,7 @@ namespace BrareRix.Repositories
         {
             // Posts the binding model as given; unlike the overload above, no device details are
             // added here.
-            var response = await DoPost<LoginResponse>(ACCOUNT_LOGIN, command, isPrivateApi: false, runtime: runtime);
+            var response = await DoPost<LoginResponse>(ACCOUNT_LOGIN, command, isAuthorized: false, runtime: runtime);
 
             return response;
         }
@@ -64,7 +65,7 @@ namespace BrareRix.Repositories
         {
             // Logout sends an empty body and needs the current session, so it must run before any
             // local sign-in state is cleared.
-            var responseTask = await base.DoPost<ApiResponse>(ACCOUNT_LOGOUT, new { }, isPrivateApi: true);
+            var responseTask = await base.DoPost<ApiResponse>(ACCOUNT_LOGOUT, new { }, isAuthorized: true);
 
             return responseTask;
         }
@@ -80,7 +81,7 @@ namespace BrareRix.Repositories
         {
             // Removes the account of the current session; no id is sent, so the session alone
             // picks the account.
-            var responseTask = await base.DoDelete<ApiResponse>(ACCOUNT_DELETE, isPrivateApi: true);
+            var responseTask = await base.DoDelete<ApiResponse>(ACCOUNT_DELETE, isAuthorized: true);
 
             return responseTask;
         }

@@ -17,6 +17,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace BrareRix.ViewModels
 {

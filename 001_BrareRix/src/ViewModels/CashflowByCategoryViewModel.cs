@@ -7,14 +7,11 @@ using System.Threading.Tasks;
 using Microsoft.AppCenter.Crashes;
 using Rg.Plugins.Popup.Services;
 using BrareRix.CommandResults;
-using BrareRix.CommandResults.Core;
 using BrareRix.CommandResults.Yodlee;
 using BrareRix.Helper;
-using BrareRix.Managers;
 using BrareRix.Models;
 using BrareRix.Pages;
 using BrareRix.Repositories;
-using BrareRix.Resources;
 using BrareRix.Services;
 using BrareRix.ViewModels.Base;
 using BrareRix.ViewModels.Data;
@@ -28,6 +25,7 @@ using ExpenseItemViewModel = BrareRix.ViewModels.Data.Items.ExpenseItemViewModel
 namespace BrareRix.ViewModels
 {
 	using MvvmCross.Core.ViewModels;
+	using MvvmCross.Core.Navigation;
 
 	/// <summary>
 	/// View model for the spending-by-category screen: loads categories and transactions, totals
@@ -39,6 +37,23 @@ namespace BrareRix.ViewModels
 		private readonly IPlatformService PlatformService;
 		private readonly ICacheService CacheService;
 		private readonly IUserPreferencesRepository UserPreferencesRepository;
+
+		public CashflowByCategoryViewModel(
+			IMvxNavigationService navigationService,
+			IDialogService dialogService,
+			IYodleeRepository serviceRepository,
+			IPlatformService platformService,
+			ICacheService cacheService,
+			IUserPreferencesRepository userPreferencesRepository) : base(navigationService, dialogService)
+		{
+			ServiceRepository = serviceRepository;
+			PlatformService = platformService;
+			CacheService = cacheService;
+			UserPreferencesRepository = userPreferencesRepository;
+			ServiceRepository.ViewModelAction = this;
+			UserPreferencesRepository.ViewModelAction = this;
+			Colors = HelperClasses.ChartColors;
+		}
 
 		public DashBoardViewModel DashBoardViewModel { get; set; }
 		

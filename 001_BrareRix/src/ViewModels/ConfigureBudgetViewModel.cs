@@ -178,13 +178,13 @@ namespace BrareRix.ViewModels
                 {
                     // The "All" row (Id -1) is a marker, not a real category; when it is active,
                     // every real category id is sent regardless of individual selection.
-                    BudgetVm.ListCategory = Categories.Where(c => c.Id != -1).Select(ct => ct.Id).ToList();
+                    BudgetVm.ListCategory = Categories.Where(c => c.Id != -1).Select(ct => (long)ct.Id).ToList();
                 }
                 else
                 {
                     // Without "All", only the individually checked real categories are sent; -1 is
                     // always stripped so the backend never receives the marker id.
-                    BudgetVm.ListCategory = Categories.Where(c => c.Id != -1 && c.IsActive).Select(ct => ct.Id).ToList();
+                    BudgetVm.ListCategory = Categories.Where(c => c.Id != -1 && c.IsActive).Select(ct => (long)ct.Id).ToList();
                 }
 
                 // Both validations run before either result is checked, so with nothing selected

@@ -450,7 +450,7 @@ namespace BrareRix.ViewModels
 			var message = $"Enjoying Reality! Help us spread the word on {(Device.RuntimePlatform == Device.iOS ? "AppStore" : "PlayStore")}";
 			// The chosen button is identified by its label text, so the comparison string must
 			// match the button text exactly.
-			var response = await ShowMultipleSelection(message, "Rate us", "May be later");
+			var response = await ShowMultipleSelection(message, new[] { "Rate us", "May be later" });
 			if (response == "Rate us")
 			{
 				AppManager.Instance.TrackEvent("Feedback");

@@ -8,7 +8,6 @@ using MvvmCross.Core.ViewModels;
 using BrareRix.CommandResults;
 using BrareRix.CommandResults.Yodlee;
 using BrareRix.Commands;
-using BrareRix.Commands.Yodlee;
 using BrareRix.Helper;
 using BrareRix.Infrastructure;
 using BrareRix.Models;
@@ -18,6 +17,7 @@ using BrareRix.Services;
 using BrareRix.ViewModels.Base;
 using Xamarin.Forms;
 using Microsoft.AppCenter.Crashes;
+using Device = Xamarin.Forms.Device;
 
 namespace BrareRix.ViewModels
 {

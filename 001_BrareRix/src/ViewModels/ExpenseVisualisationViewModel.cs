@@ -32,6 +32,20 @@ namespace BrareRix.ViewModels
         private readonly IPlatformService PlatformService;
         private readonly ICacheService CacheService;
 
+        public ExpenseVisualisationViewModel(
+            IMvxNavigationService navigationService,
+            IDialogService dialogService,
+            IYodleeRepository serviceRepository,
+            IPlatformService platformService,
+            ICacheService cacheService) : base(navigationService, dialogService)
+        {
+            ServiceRepository = serviceRepository;
+            PlatformService = platformService;
+            CacheService = cacheService;
+            ServiceRepository.ViewModelAction = this;
+            Colors = HelperClasses.ChartColors;
+        }
+
         public DashBoardViewModel DashBoardViewModel { get; set; }
 
         public IExpenseVisualisationView View { get; set; }

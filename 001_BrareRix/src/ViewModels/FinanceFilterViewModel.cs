@@ -9,7 +9,6 @@ using MvvmCross.Core.ViewModels;
 using BrareRix.Commands;
 using BrareRix.CommandResults;
 using BrareRix.CommandResults.Yodlee;
-using BrareRix.Framework;
 using BrareRix.Helper;
 using BrareRix.Infrastructure;
 using BrareRix.Models;

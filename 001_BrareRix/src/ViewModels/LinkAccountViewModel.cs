@@ -8,8 +8,6 @@ using BrareRix.Pages;
 using BrareRix.Helper;
 using Xamarin.Forms;
 using Microsoft.AppCenter.Crashes;
-using BrareRix.ViewModels.Transaction;
-using BrareRix.ViewModels.Reloadly;
 
 namespace BrareRix.ViewModels
 {

@@ -16,6 +16,7 @@ using MvvmCross.Core.Navigation;
 using MvvmCross.Core.ViewModels;
 using BrareRix.Services;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace BrareRix.ViewModels
 {
@@ -247,7 +248,7 @@ namespace BrareRix.ViewModels
                 var userDecision = await DisplayAlert(App.AppName, "Confirm to unlink your account: " + item.AccountNumber, "Confirm", "Cancel");
                 if (userDecision)
                 { 
-                    GetUnlinkAccountResponse response = await ServiceRepository.UnlinkAccount(new YodleeUnlinkAccountCommandV2 {
+                    ApiResponse response = await ServiceRepository.UnlinkAccount(new YodleeUnlinkAccountCommandV2 {
                         Account = new YodleeAccountViewModel {
                             Id = item.Id,
                             ProviderAccountId = item.ProviderAccountId,

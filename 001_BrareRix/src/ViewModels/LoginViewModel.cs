@@ -14,6 +14,7 @@ using BrareRix.CommandResults;
 using BrareRix.Commands;
 using Xamarin.Essentials;
 using BrareRix.Services;
+using Device = Xamarin.Forms.Device;
 
 namespace BrareRix.ViewModels
 {

@@ -10,7 +10,6 @@ using BrareRix.CommandResults;
 using BrareRix.Helper;
 using BrareRix.Models;
 using BrareRix.Pages;
-using BrareRix.PlatformSpecific;
 using BrareRix.Repositories;
 using BrareRix.Services;
 using BrareRix.ViewModels.Data.Items;

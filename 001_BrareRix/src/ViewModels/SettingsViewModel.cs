@@ -247,7 +247,7 @@ namespace BrareRix.ViewModels
         void ShowSecurityPopup()
         {
             AppManager.Instance.TrackEvent("Show Security Compliance", null);
-            ShowViewModel<SecuritySummaryViewModel, bool>(false);
+            ShowViewModel<SecuritySummaryViewModel>(new { IsFromOverview = false });
         }
 
         public IMvxCommand LogoutCommand => new MvxCommand(Signout);

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using MvvmCross.Core.ViewModels;
+using MvvmCross.Core.Navigation;
 using BrareRix.CommandResults;
 using BrareRix.Helper;
 using BrareRix.Models;
 using BrareRix.Repositories;
-using BrareRix.Pages.Views;
 using BrareRix.Services;
 using BrareRix.ViewModels.Base;
 using BrareRix.ViewModels.Data;
@@ -21,6 +21,7 @@ using Syncfusion.SfChart.XForms;
 using BrareRix.Pages;
 using System.Globalization;
 using Microsoft.AppCenter.Analytics;
+using Device = Xamarin.Forms.Device;
 
 namespace BrareRix.ViewModels
 {
@@ -36,6 +37,23 @@ namespace BrareRix.ViewModels
         private readonly IPlatformService PlatformService;
         private readonly ICacheService CacheService;
         #endregion
+
+        public SummaryViewModel(
+            IMvxNavigationService navigationService,
+            IDialogService dialogService,
+            IDreamRepository dreamRepository,
+            IYodleeRepository serviceRepository,
+            IPlatformService platformService,
+            ICacheService cacheService) : base(navigationService, dialogService)
+        {
+            DreamRepository = dreamRepository;
+            ServiceRepository = serviceRepository;
+            PlatformService = platformService;
+            CacheService = cacheService;
+            DreamRepository.ViewModelAction = this;
+            ServiceRepository.ViewModelAction = this;
+            Colors = HelperClasses.ChartColors;
+        }
 
         #region variables
         private bool isLinkedAccount;

@@ -1,0 +1,17 @@
+// Stand-in for Rg.Plugins.Popup (not served here): INavigation.PushPopupAsync, handed on to
+// PopupNavigation.Instance.
+using System.Threading.Tasks;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+
+namespace Rg.Plugins.Popup.Extensions
+{
+    public static class NavigationExtensions
+    {
+        public static Task PushPopupAsync(this INavigation navigation, PopupPage page, bool animate = true)
+        {
+            return PopupNavigation.Instance.PushAsync(page, animate);
+        }
+    }
+}
