@@ -14,7 +14,7 @@ namespace BrareRix.Helper
 
         public const string DefaultLocale = "en_US";
         public const string NoInternetMessage = "No internet connection. Please check your connection and try again.";
-        public const string NoTransactions = "No transactions found";
+        public const string NoTransactions = "No transactions";
 
         // LinkedAccountsViewModel sends this flag by its property name, IsFromOverview.
         public const string ShowContinueKey = "IsFromOverview";

@@ -6,6 +6,7 @@ using BrareRix.Services;
 using BrareRix.Repositories;
 using BrareRix.Pages;
 using BrareRix.Helper;
+using BrareRix.CommandResults.Yodlee;
 using Xamarin.Forms;
 using Microsoft.AppCenter.Crashes;
 

@@ -248,7 +248,7 @@ namespace BrareRix.ViewModels
                 var userDecision = await DisplayAlert(App.AppName, "Confirm to unlink your account: " + item.AccountNumber, "Confirm", "Cancel");
                 if (userDecision)
                 { 
-                    ApiResponse response = await ServiceRepository.UnlinkAccount(new YodleeUnlinkAccountCommandV2 {
+                    var response = await ServiceRepository.UnlinkAccount(new YodleeUnlinkAccountCommandV2 {
                         Account = new YodleeAccountViewModel {
                             Id = item.Id,
                             ProviderAccountId = item.ProviderAccountId,

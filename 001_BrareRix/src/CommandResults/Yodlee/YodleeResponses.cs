@@ -16,10 +16,6 @@ namespace BrareRix.CommandResults.Yodlee
     {
     }
 
-    public class GetUnlinkAccountResponse : ApiResponse
-    {
-    }
-
     public class YodleeCategoryResponse : ApiResponse
     {
         public List<YodleeCategory> TransactionCategory { get; set; }
