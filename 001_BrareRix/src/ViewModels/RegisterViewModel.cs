@@ -11,6 +11,7 @@ using BrareRix.Helper;
 using BrareRix.Commands;
 using Xamarin.Forms;
 using BrareRix.CommandResults;
+using BrareRix.Services;
 using Device = Xamarin.Forms.Device;
 
 namespace BrareRix.ViewModels
