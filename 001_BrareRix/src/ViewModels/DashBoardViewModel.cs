@@ -507,7 +507,7 @@ namespace BrareRix.ViewModels
 					var response = await DisplayAlert("Update for an improved experience",
 					"Hello there! \n\nWe've improved the experience and included a bunch of new features, update now to get your hands on them.",
 					"Update Now", "Close");
-					if (response.Equals("Update Now"))
+					if (response)
 					{
 						PlatformService.GotoStore();
 					}
@@ -518,7 +518,7 @@ namespace BrareRix.ViewModels
 					var response = await DisplayAlert("Update for an improved experience",
 						"Hello there! \n\nWe've improved the experience and included a bunch of new features, update now to get your hands on them.",
 																"Update Now", "Close");
-					if (response.Equals("Update Now"))
+					if (response)
 					{
 						PlatformService.GotoStore();
 					}
