@@ -4,6 +4,21 @@ namespace BrareRix.Droid
 {
 	public partial class Resource
 	{
+		public partial class Layout
+		{
+			// aapt resource value: 0x7f030000
+			public const int SplashScreen = 2130903040;
+			
+			static Layout()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+
+			private Layout()
+			{
+			}
+		}
+		
 		public partial class Style
 		{
 			static Style()

@@ -14,7 +14,6 @@ using BrareRix.Droid.Presenter;
 using BrareRix.Droid.Services;
 using BrareRix.Services;
 using BrareRix.ViewModels;
-using BrareRix.Views;
 using Xamarin.Forms;
 
 namespace BrareRix.Droid

@@ -8,7 +8,8 @@ using Xunit;
 namespace BrareRix.Tests
 {
     /// <summary>
-    /// Gives the test run its own settings folder before any setting is read.
+    /// Gives the test run its own settings folder, and points the app at the test run's API
+    /// server (ApiServer), before any setting is read.
     /// </summary>
     internal static class TestEnvironment
     {
@@ -17,6 +18,7 @@ namespace BrareRix.Tests
         {
             var folder = Path.Combine(Path.GetTempPath(), "brarerix-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("BRARERIX_SETTINGS_DIR", folder);
+            Environment.SetEnvironmentVariable("BRARERIX_API_BASE_URL", ApiServer.BaseUrl);
         }
     }
 }

@@ -30,7 +30,7 @@ namespace BrareRix.Repositories
         {
             // The enum is appended through its string form, so its member name becomes the last
             // path segment. Renaming an enum member changes the URL.
-            return await DoGet<GetSubscriptionsResponse>(BASE_SUBSCRIPTION_API + @"\" + filter, true);
+            return await DoGet<GetSubscriptionsResponse>(BASE_SUBSCRIPTION_API + "/" + filter, true);
         }
 
         /// <summary>

@@ -10,7 +10,6 @@ using Android.Service.Wallpaper;
 using Android.Views;
 using Android.Views.InputMethods;
 using Plugin.CurrentActivity;
-using BrareRix.Droid.Renderers;
 using BrareRix.Services;
 
 namespace BrareRix.Droid.Services
