@@ -16,8 +16,6 @@ using BrareRix.Helper;
 using BrareRix.Infrastructure;
 using BrareRix.Models;
 using BrareRix.Repositories;
-using Xamarin.Forms.Internals;
-using Device = Xamarin.Forms.Device;
 
 namespace BrareRix.Tests
 {
@@ -49,25 +47,16 @@ namespace BrareRix.Tests
 
         /// <summary>
         /// Starts the server if needed and lets the app's calls through: BaseRepository checks
-        /// IsConnected and reads Device.RuntimePlatform ("Android" unless a test set up Forms).
+        /// IsConnected and reads Device.RuntimePlatform, which the Forms platform stand-in answers.
         /// </summary>
         public static void EnsureStarted()
         {
             _ = server.Value;
             AppSettings.IsConnected = true;
-            try
+            if (!Xamarin.Forms.Forms.IsInitialized)
             {
-                _ = Device.RuntimePlatform;
+                Xamarin.Forms.Forms.Init(new Android.App.AndroidDevice().ApplicationContext, null);
             }
-            catch (InvalidOperationException)
-            {
-                Device.PlatformServices = DispatchProxy.Create<IPlatformServices, AndroidPlatform>();
-            }
-        }
-
-        public class AndroidPlatform : DispatchProxy
-        {
-            protected override object Invoke(MethodInfo method, object[] args) => method.Name == "get_RuntimePlatform" ? Device.Android : null;
         }
 
         /// <summary>

@@ -1,0 +1,15 @@
+using BrareRix.Pages.Base;
+using BrareRix.ViewModels;
+using MvvmCross.Forms.Views.Attributes;
+
+namespace BrareRix.Pages
+{
+    [MvxMasterDetailPagePresentation(MasterDetailPosition.Detail)]
+    public partial class AvailableSubscriptionsPage : BasePage<AvailableSubscriptionsViewModel>
+    {
+        public AvailableSubscriptionsPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using BrareRix.Pages.Base;
+using BrareRix.ViewModels;
+using MvvmCross.Forms.Views.Attributes;
+
+namespace BrareRix.Pages
+{
+    [MvxContentPagePresentation]
+    public partial class ChangePinPage : BasePage<ChangePinViewModel>
+    {
+        public ChangePinPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

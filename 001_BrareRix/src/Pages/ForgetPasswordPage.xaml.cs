@@ -1,0 +1,15 @@
+using BrareRix.Pages.Base;
+using BrareRix.ViewModels;
+using MvvmCross.Forms.Views.Attributes;
+
+namespace BrareRix.Pages
+{
+    [MvxContentPagePresentation]
+    public partial class ForgetPasswordPage : BasePage<ForgetPasswordViewModel>
+    {
+        public ForgetPasswordPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
