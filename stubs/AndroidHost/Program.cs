@@ -31,6 +31,10 @@ namespace AndroidHost
                 {
                     case "tap":
                         var button = Views(page).OfType<Button>().FirstOrDefault(b => b.IsVisible && b.Text == argument);
+                        if (button == null)
+                        {
+                            Console.WriteLine("No button " + argument);
+                        }
                         button?.SendClicked();
                         break;
                     case "type":
@@ -51,8 +55,25 @@ namespace AndroidHost
                         FormsAlerts.Answers.Enqueue(argument);
                         break;
                 }
-                System.Threading.Thread.Sleep(300);
+                Settle();
                 Print();
+            }
+        }
+
+        /// <summary>
+        /// Waits until the screen's view model has stopped loading, so that a command's calls to
+        /// the API have come back before the page is printed.
+        /// </summary>
+        private static void Settle()
+        {
+            for (var waited = 0; waited < 30000; waited += 300)
+            {
+                System.Threading.Thread.Sleep(300);
+                var context = CurrentPage().BindingContext;
+                if (!(context?.GetType().GetProperty("IsLoading")?.GetValue(context) is true))
+                {
+                    return;
+                }
             }
         }
 

@@ -75,7 +75,8 @@ namespace Xamarin.Forms.Platform.Android
             MessagingCenter.Subscribe<Page, AlertArguments>(mSubscriber, Page.AlertSignalName, (page, args) =>
             {
                 var buttons = new[] { args.Accept, args.Cancel }.Where(b => b != null).ToList();
-                args.SetResult(args.Accept != null && Press(false, args.Title, args.Message, buttons, buttons[0]) == args.Accept);
+                var answer = Press(false, args.Title, args.Message, buttons, buttons[0]);
+                args.SetResult(args.Accept != null && answer == args.Accept);
             });
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(mSubscriber, Page.ActionSheetSignalName, (page, args) =>
             {

@@ -63,7 +63,9 @@ namespace BrareRix.Tests
         /// Registers and signs in a user with a unique email through AccountRepository, and keeps
         /// the tokens and user info as LoginViewModel does.
         /// </summary>
-        public static async Task<LoginResponse> SignInNewUser(string password = "secret-123")
+        public const string Password = "secret-123";
+
+        public static async Task<LoginResponse> SignInNewUser(string password = Password)
         {
             EnsureStarted();
             var email = $"user-{Guid.NewGuid():N}@example.com";

@@ -1,5 +1,11 @@
+using System;
+using System.Diagnostics;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Android.App;
+using BrareRix.Helper;
+using BrareRix.Pages;
 using MvvmCross.Droid.Platform;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -21,6 +27,54 @@ namespace BrareRix.Tests
             var device = new AndroidDevice();
             device.LaunchMain(typeof(Droid.Setup).Assembly);
             return device;
+        }
+
+        /// <summary>
+        /// A new user signed in as LoginViewModel leaves one (tokens, email, password, scheme) with
+        /// the PIN 1234, optionally with the bank's first provider linked; the app is started and
+        /// the PIN entered, so the dashboard shows its summary. Returns the user's email.
+        /// </summary>
+        public static async Task<string> StartAtDashboard(bool linkAccounts = false)
+        {
+            var login = await ApiServer.SignInNewUser();
+            var email = login.Authentication.UserName;
+            AppSettings.YodleeAccount = email;
+            AppSettings.YodleePassword = ApiServer.Password;
+            AppSettings.UpdateScheme(login.SubscriptionScheme);
+            AppSettings.SavePin(email, "1234");
+            AppSettings.OnboardingDone = true;
+            if (linkAccounts)
+            {
+                await ApiServer.LinkFirstProvider();
+            }
+            Start();
+            EnterPin("1234");
+            WaitUntil(() => CurrentPage is SummaryPage);
+            return email;
+        }
+
+        /// <summary>
+        /// Types the PIN into the PIN login page's entry, as the user does.
+        /// </summary>
+        public static void EnterPin(string pin)
+        {
+            ((StackLayout)((LoginWithPinPage)CurrentPage).Content).Children.OfType<Entry>().Single().Text = pin;
+        }
+
+        /// <summary>
+        /// Waits for what the app does after a tap or a call to the API, failing after ten seconds.
+        /// </summary>
+        public static void WaitUntil(Func<bool> condition)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.Elapsed > TimeSpan.FromSeconds(10))
+                {
+                    throw new TimeoutException("The app did not get there; the page is " + CurrentPage?.GetType().Name);
+                }
+                Thread.Sleep(50);
+            }
         }
 
         /// <summary>

@@ -153,17 +153,12 @@ namespace MvvmCross.Forms.Presenter.Core
             return navigationPage;
         }
 
-        /// <summary>Innermost NavigationPage on screen (top modal, else MainPage; through master-detail Details).</summary>
+        /// <summary>The NavigationPage that content pages go on: the top modal's or MainPage's, else the
+        /// master-detail root's Detail.</summary>
         protected virtual NavigationPage GetTopNavigation()
         {
-            NavigationPage found = null;
-            for (var page = Modals.LastOrDefault() ?? FormsApplication.MainPage; page is NavigationPage || page is MasterDetailPage;
-                page = (page as NavigationPage)?.CurrentPage ?? ((MasterDetailPage)page).Detail)
-            {
-                found = page as NavigationPage ?? found;
-            }
-
-            return found;
+            var page = Modals.LastOrDefault() ?? FormsApplication.MainPage;
+            return page as NavigationPage ?? (page as MasterDetailPage)?.Detail as NavigationPage;
         }
 
         protected void SetMainPage(Page page)
