@@ -1,4 +1,6 @@
+using System.Threading.Tasks;
 using Android.App;
+using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using MvvmCross.Droid.Platform;
@@ -28,6 +30,7 @@ namespace BrareRix.Droid
             Forms.Init(this, bundle);
             DependencyService.Register<IManageSubscription, ManageSubscription>();
             CrossCurrentActivity.Current.Activity = this;
+            Xamarin.Essentials.Browser.Opener = url => { StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(url))); return Task.CompletedTask; };
             BackgroundAggregator.Init(this);
 
             LoadApplication(MvxAndroidSetupSingleton.EnsureSingletonAvailable(ApplicationContext).Setup.FormsApplication);

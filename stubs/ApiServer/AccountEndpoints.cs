@@ -173,6 +173,20 @@ public static class AccountEndpoints
                 Type = type
             }));
 
+        // Publishes a store release for a platform, as the app-version-<n> setting does at start;
+        // a body without Version makes the platform answer app-version again.
+        authorized.MapPut("/api/infrastructure/version/{type:int}", async (HttpContext http, int type) =>
+        {
+            var version = (await Reply.ReadBody<Dictionary<string, string>>(http))?
+                .FirstOrDefault(p => p.Key.Equals("Version", StringComparison.OrdinalIgnoreCase)).Value;
+            store.Options.PlatformVersions.Remove(type);
+            if (version != null)
+            {
+                store.Options.PlatformVersions[type] = version;
+            }
+            return Reply.Ok(new { Version = version ?? store.Options.AppVersion, Type = type });
+        });
+
         // The state goes by name (the client appends the enum's name) or by number.
         authorized.MapGet("/api/subscription/{state}", (HttpContext http, string state) =>
         {

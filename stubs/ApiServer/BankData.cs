@@ -253,7 +253,8 @@ public static class Finance
             ThresholdValue = budget.Amount,
             CurrentValue = Math.Round(spent, 2),
             StartDate = DateTime.SpecifyKind(budget.StartDate, DateTimeKind.Utc),
-            DurationLabel = budget.Duration.ToString(),
+            // The API spells the fortnight label "Forthnightly"; the budget screens map it back.
+            DurationLabel = budget.Duration == Recurrence.Fortnightly ? "Forthnightly" : budget.Duration.ToString(),
             Consumption = budget.Amount <= 0 ? 0 : Math.Round((double)(spent / budget.Amount) * 100, 2)
         };
     }

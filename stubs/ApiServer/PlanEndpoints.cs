@@ -8,9 +8,7 @@ using System.Text.Json;
 namespace BrareRix.ApiServer;
 
 /// <summary>
-/// Add sends Name; an update may send Title. EditDreamViewModel sends a ValueTuple, which
-/// Newtonsoft writes as Item1..Item6 (Id, Description, Title, TargetDate, Cost, Category), so
-/// those names are read too.
+/// Add sends Name; an update may send Title.
 /// </summary>
 public class DreamRequest
 {
@@ -21,12 +19,6 @@ public class DreamRequest
     public string TargetDate { get; set; }
     public string Category { get; set; }
     public string Description { get; set; }
-    public int? Item1 { get; set; }
-    public string Item2 { get; set; }
-    public string Item3 { get; set; }
-    public string Item4 { get; set; }
-    public decimal? Item5 { get; set; }
-    public string Item6 { get; set; }
 }
 
 public class PriorityRequest
@@ -87,10 +79,10 @@ public static class PlanEndpoints
         {
             var body = await Reply.ReadBody<DreamRequest>(http);
             var user = Reply.User(http);
-            var dream = user.Dreams.FirstOrDefault(d => d.Id == (body?.Id ?? body?.Item1));
+            var dream = user.Dreams.FirstOrDefault(d => d.Id == body?.Id);
             if (dream == null)
             {
-                return Reply.Fail($"Dream {body?.Id ?? body?.Item1} not found", 404);
+                return Reply.Fail($"Dream {body?.Id} not found", 404);
             }
             var changed = (Dream)dream.Clone();
             var error = Apply(changed, body, false);
@@ -257,9 +249,9 @@ public static class PlanEndpoints
     /// <summary>Copies the request into the dream; a new one needs every field. Answers the problem, or null.</summary>
     private static string Apply(Dream dream, DreamRequest body, bool isNew)
     {
-        var title = body?.Name ?? body?.Title ?? body?.Item3;
-        var cost = body?.Cost ?? body?.Item5;
-        var date = body?.TargetDate ?? body?.Item4;
+        var title = body?.Name ?? body?.Title;
+        var cost = body?.Cost;
+        var date = body?.TargetDate;
         var target = dream.TargetDate;
         if ((isNew || title != null) && string.IsNullOrWhiteSpace(title))
         {
@@ -276,8 +268,8 @@ public static class PlanEndpoints
         dream.Title = title?.Trim() ?? dream.Title;
         dream.Cost = cost ?? dream.Cost;
         dream.TargetDate = target;
-        dream.Category = body.Category ?? body.Item6 ?? dream.Category;
-        dream.Description = body.Description ?? body.Item2 ?? dream.Description;
+        dream.Category = body.Category ?? dream.Category;
+        dream.Description = body.Description ?? dream.Description;
         dream.DateModified = DateTime.UtcNow;
         return null;
     }

@@ -23,8 +23,8 @@ namespace BrareRix.Tests
             var dream = Assert.Single((await dreams.GetDreams(DreamFilter.All, DreamOrder.Ascending)).Dreams);
             Assert.Equal(("Bike", 1200m, target, 1), (dream.Title, dream.Cost, dream.TargetDate.ToUniversalTime(), dream.Priority));
 
-            // EditDreamViewModel sends (Id, Description, Title, TargetDate, Cost, Category).
-            (await dreams.UpdateDream((dream.Id, "Carbon frame", "Road bike", target.AddDays(30).ToString("O"), 1500m, "Sport"))).Succeeded();
+            // As EditDreamViewModel sends it.
+            (await dreams.UpdateDream(new { dream.Id, Description = "Carbon frame", Title = "Road bike", TargetDate = target.AddDays(30).ToString("O"), Cost = 1500m, Category = "Sport" })).Succeeded();
             dream = Assert.Single((await dreams.GetDreams(DreamFilter.Current, DreamOrder.Descending)).Dreams);
             Assert.Equal(("Road bike", 1500m, target.AddDays(30), "Carbon frame"), (dream.Title, dream.Cost, dream.TargetDate.ToUniversalTime(), dream.Description));
 

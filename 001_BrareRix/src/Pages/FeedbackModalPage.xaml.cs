@@ -23,7 +23,7 @@ namespace BrareRix.Pages
 
             // Set here rather than in the constructor, so the form starts loading only once the
             // view model has been set.
-            webView.Source = "https://feedback.example/forms/app-feedback";
+            webView.Source = ViewModel.EmbeddedHtmlText;
         }
     }
 }

@@ -309,8 +309,8 @@ namespace BrareRix.ViewModels
                         // A new GUID is passed alongside the product ID on every attempt.
                         KeyValuePair<bool, MakePurchaseResponse> purchase = await InAppBillingService.MakePurchaseAsync(item.ProductId, Guid.NewGuid().ToString());
 
-                        // A false Key means the store purchase did not complete, and no server
-                        // record is made.
+                        // A false Key means the store purchase did not complete: no server
+                        // record is made and the user is told.
                         if (purchase.Key)
                         {
                             PurchaseSubscriptionResponse response = await SubscriptionRepository.PurchaseSubscriptionAsync(new PurchaseSubscriptionCommand
@@ -338,6 +338,10 @@ namespace BrareRix.ViewModels
                             AppSettings.UpdateSubscription(AppSettings.GetUserInfo().UserId, response.Subscription);
 
                             await DisplayAlert(App.AppName, "Subscription purchased", "Close");
+                        }
+                        else
+                        {
+                            await DisplayAlert(App.AppName, "The store did not complete the purchase", "Close");
                         }
                     }
 

@@ -384,11 +384,9 @@ namespace BrareRix.ViewModels
 
                     if (BudgetVm.Action == ModelAction.Edit)
                     {
-                        // The count is compared with the server list size minus one, and the
-                        // server list does not include the "All" marker. So a stored budget
-                        // missing one category still shows as "All", while a budget holding every
-                        // category falls to the per-item branch.
-                        if (BudgetVm.ListCategory.Count == yodleeCategoryResult.TransactionCategory.Count - 1)
+                        // The count is compared with the list size minus the "All" marker, so a
+                        // budget holding every category shows as "All".
+                        if (BudgetVm.ListCategory.Count == transactionCategories.Count - 1)
                         {
                             Categories = new ObservableCollection<CategoryItemViewModel>(transactionCategories.Select(c => new CategoryItemViewModel { Id = c.Id, Category = c.Category, IsActive = c.Id == -1 }));
                         }

@@ -262,9 +262,9 @@ namespace BrareRix.ViewModels
 			if (BudgetVm.Action == ModelAction.Edit)
 			{
 				Cost = Convert.ToInt32(BudgetVm.Statistics.ThresholdValue);
-				Frequency = BudgetVm.Statistics.DurationLabel;
+				Frequency = BudgetVm.Statistics.DurationLabel.Replace("Forthnightly", "Fortnightly");
 				// In edit mode this runs after Prepare, so these values overwrite those set there:
-				// the date becomes local time and the frequency goes back to the raw stored label.
+				// the date becomes local time.
 				StartDate = BudgetVm.Statistics.StartDate.ToLocalTime();
 				Name = BudgetVm.Name;
 

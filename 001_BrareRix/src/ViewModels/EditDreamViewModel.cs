@@ -208,7 +208,7 @@ namespace BrareRix.ViewModels
 
                 // The target date is sent as UTC in round-trip "O" format, e.g. a local midnight
                 // at UTC+2 becomes the previous day at 22:00Z.
-                var apiResponse = await DreamRepository.UpdateDream((DreamItem.Id, Description, Title, TargetDate.ToUniversalTime().ToString("O"), Cost, Category));
+                var apiResponse = await DreamRepository.UpdateDream(new { DreamItem.Id, Description, Title, TargetDate = TargetDate.ToUniversalTime().ToString("O"), Cost, Category });
                 if (apiResponse.IsSuccess)
                 {
                     AppManager.Instance.TrackEvent("Edit dream");

@@ -44,6 +44,7 @@ namespace BrareRix.ViewModels
             CacheService = cacheService;
             ServiceRepository.ViewModelAction = this;
             Colors = HelperClasses.ChartColors;
+            MessagingCenter.Instance.Subscribe<string>(nameof(ExpenseVisualisationViewModel), "Refresh", Message_FilterChange);
         }
 
         public DashBoardViewModel DashBoardViewModel { get; set; }

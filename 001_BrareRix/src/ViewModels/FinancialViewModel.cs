@@ -149,7 +149,7 @@ namespace BrareRix.ViewModels
             set { SetProperty(ref mSavingAmountColor, value); }
         }
 
-        private bool mIsFirstVisit = false;
+        private bool mIsFirstVisit = AppSettings.IsFirstVisitFinancialPage;
         public bool IsFirstVisit
         {
             get { return mIsFirstVisit; }
@@ -415,7 +415,7 @@ namespace BrareRix.ViewModels
         {
             // The tutorial flag is cleared before the reload, and the method finishes without
             // awaiting that reload.
-            IsFirstVisit = false;
+            AppSettings.IsFirstVisitFinancialPage = IsFirstVisit = false;
             LoadData();
         }
     }

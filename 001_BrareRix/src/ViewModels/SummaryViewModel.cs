@@ -942,6 +942,7 @@ namespace BrareRix.ViewModels
                     if (HasHighestDream)
                     {
                         var d = response.Dreams.First();
+                        HighestDream = new DreamItemViewModel();
                         HighestDream.Id = d.Id;
                         HighestDream.Title = d.Title;
                         HighestDream.Currency = CacheService.Currency;

@@ -109,11 +109,9 @@ namespace BrareRix.ViewModels
                     Category = notes.Category;
                 }
 
-                // Screens that subscribed under these names reload their totals after the category
-                // change.
-                MessagingCenter.Instance.Send("ExpenseVisualisationViewModel", "Refresh");
-                MessagingCenter.Instance.Send("CashflowByCategoryViewModel", "Refresh");
-                MessagingCenter.Instance.Send("FinancialViewModel", "Refresh");
+                // Every screen subscribed to "Refresh" reloads its totals after the category change;
+                // one message reaches them all, whatever the sender.
+                MessagingCenter.Instance.Send(nameof(TransactionDetailViewModel), "Refresh");
             }
         }
 

@@ -2,6 +2,7 @@
 // Prepare/Initialize, hands the request to the registered presenter, returns close results).
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Core.Views;
@@ -79,7 +80,7 @@ namespace MvvmCross.Core.Navigation
 
         public virtual Task<bool> ChangePresentation(MvxPresentationHint hint) => Presenter.ChangePresentation(hint);
 
-        /// <summary>Prepare, Prepare(param), start Initialize, Show, then await Initialize (a failure is logged).</summary>
+        /// <summary>Prepare, Prepare(param), start Initialize, Show, then await Initialize (a failure is logged); Initialize's awaits go on after Show.</summary>
         internal async Task Navigate(Type viewModelType, IDictionary<string, string> parameterValues, IMvxBundle presentationBundle, Action<IMvxViewModel> prepare)
         {
             var request = new MvxViewModelInstanceRequest(viewModelType)
@@ -92,6 +93,9 @@ namespace MvvmCross.Core.Navigation
             viewModel.Prepare();
             prepare?.Invoke(viewModel);
             Task initialize;
+            var caller = SynchronizationContext.Current;
+            var untilShown = new UntilShownContext(caller);
+            SynchronizationContext.SetSynchronizationContext(untilShown);
             try
             {
                 initialize = viewModel.Initialize() ?? Task.CompletedTask;
@@ -100,8 +104,19 @@ namespace MvvmCross.Core.Navigation
             {
                 initialize = Task.FromException(exception);
             }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(caller);
+            }
 
-            await Presenter.Show(request);
+            try
+            {
+                await Presenter.Show(request);
+            }
+            finally
+            {
+                untilShown.Release();
+            }
             try
             {
                 await initialize;
@@ -109,6 +124,59 @@ namespace MvvmCross.Core.Navigation
             catch (Exception exception)
             {
                 MvxLog.Error(viewModelType.Name + ".Initialize", exception);
+            }
+        }
+
+        /// <summary>
+        /// On a device navigation runs on the UI thread, so what Initialize awaits goes on only
+        /// after the presenter has shown the view (and the page has met its view model). This holds
+        /// those continuations until Show is done, then hands them to the caller's context or the
+        /// thread pool.
+        /// </summary>
+        private sealed class UntilShownContext : SynchronizationContext
+        {
+            private readonly SynchronizationContext mNext;
+            private List<(SendOrPostCallback Callback, object State)> mHeld = new List<(SendOrPostCallback, object)>();
+
+            public UntilShownContext(SynchronizationContext next)
+            {
+                mNext = next;
+            }
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                lock (this)
+                {
+                    if (mHeld != null)
+                    {
+                        mHeld.Add((callback, state));
+                        return;
+                    }
+                }
+                Forward(callback, state);
+            }
+
+            public void Release()
+            {
+                List<(SendOrPostCallback Callback, object State)> held;
+                lock (this)
+                {
+                    held = mHeld;
+                    mHeld = null;
+                }
+                held.ForEach(h => Forward(h.Callback, h.State));
+            }
+
+            private void Forward(SendOrPostCallback callback, object state)
+            {
+                if (mNext != null)
+                {
+                    mNext.Post(callback, state);
+                }
+                else
+                {
+                    ThreadPool.QueueUserWorkItem(_ => callback(state));
+                }
             }
         }
 
