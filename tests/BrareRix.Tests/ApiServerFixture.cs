@@ -84,7 +84,12 @@ namespace BrareRix.Tests
         /// </summary>
         public static async Task LinkFirstProvider()
         {
-            var html = (await new YodleeRepository().GetYodleeFastlink(AppSettings.Locale)).Succeeded().FastLinkPageAsHtml;
+            await PostFastlinkForm((await new YodleeRepository().GetYodleeFastlink(AppSettings.Locale)).Succeeded().FastLinkPageAsHtml);
+        }
+
+        /// <summary>Posts the fastlink page's form as a browser would: hidden fields and the first choice of each radio.</summary>
+        public static async Task PostFastlinkForm(string html)
+        {
             var action = WebUtility.HtmlDecode(Regex.Match(html, "<form[^>]*action=\"([^\"]+)\"").Groups[1].Value);
             var fields = Regex.Matches(html, "<input[^>]*name=\"([^\"]+)\"[^>]*value=\"([^\"]*)\"")
                 .GroupBy(m => m.Groups[1].Value)

@@ -21,7 +21,7 @@ namespace BrareRix.Tests
         public async Task ListShowsTheServersBudgetsWithTheirStatisticsOrTheEmptyState()
         {
             var list = await SignInWith();
-            Assert.True(Descendants(list).OfType<Label>().Single(l => l.Text == "No budgets yet").IsVisible);
+            Assert.True(TestApp.Find<Label>(list).Single(l => l.Text == "No budgets yet").IsVisible);
 
             await AddOnServer("Food", 400, 2, -20, "[7001]", "[1]");
             await AddOnServer("Transport", 200, 0, -6, "[7001,7002]", "[2]");
@@ -36,17 +36,17 @@ namespace BrareRix.Tests
         {
             await (await SignInWith()).ViewModel.AddNewBudgetCommand.ExecuteAsync();
             var create = Assert.IsType<CreateBudgetPage>(TestApp.CurrentPage);
-            var entries = Descendants(create).OfType<Entry>().ToList();
+            var entries = TestApp.Find<Entry>(create).ToList();
             await create.ViewModel.GoToConfigureOptionsCommand.ExecuteAsync();
-            Assert.Equal("Please enter a budget name", LastAlert);
+            Assert.Equal("Please enter a budget name", TestApp.LastAlert);
             entries[0].Text = "Travel";
             await create.ViewModel.GoToConfigureOptionsCommand.ExecuteAsync();
-            Assert.Equal("Please enter cost greater than 0", LastAlert);
+            Assert.Equal("Please enter cost greater than 0", TestApp.LastAlert);
             Assert.IsType<CreateBudgetPage>(TestApp.CurrentPage);
 
             entries[1].Text = "250";
-            Descendants(create).OfType<Picker>().Single().SelectedItem = "Weekly";
-            Descendants(create).OfType<DatePicker>().Single().Date = DateTime.Today.AddDays(-6);
+            TestApp.Find<Picker>(create).Single().SelectedItem = "Weekly";
+            TestApp.Find<DatePicker>(create).Single().Date = DateTime.Today.AddDays(-6);
             var configure = await Next(create);
             await configure.ViewModel.ManageAccountsCommand.ExecuteAsync();
             await Toggle<LinkedAccountItemViewModel>(false, a => a.Id == 7002);
@@ -65,8 +65,8 @@ namespace BrareRix.Tests
         {
             await SignInWith(("Food", 400, 2, "[1]"));
             var create = await Open(0);
-            var entries = Descendants(create).OfType<Entry>().ToList();
-            var picker = Descendants(create).OfType<Picker>().Single();
+            var entries = TestApp.Find<Entry>(create).ToList();
+            var picker = TestApp.Find<Picker>(create).Single();
             Assert.Equal(("Edit Budget", "Food", "400", "Monthly"), (create.ViewModel.Title, entries[0].Text, entries[1].Text, picker.SelectedItem));
 
             entries[1].Text = "300";
@@ -101,8 +101,8 @@ namespace BrareRix.Tests
         {
             await SignInWith(("Trips", 100, 1, "[2]"));
             var create = await Open(0);
-            Assert.Equal("Fortnightly", Descendants(create).OfType<Picker>().Single().SelectedItem);
-            Descendants(create).OfType<Entry>().First().Text = "Trips away";
+            Assert.Equal("Fortnightly", TestApp.Find<Picker>(create).Single().SelectedItem);
+            TestApp.Find<Entry>(create).First().Text = "Trips away";
 
             await Save(await Next(create), 1);
             Assert.Empty(FormsAlerts.Shown);
@@ -128,15 +128,13 @@ namespace BrareRix.Tests
             var list = await SignInWith(("Food", 400, 2, "[1]"), ("Bus", 50, 0, "[2]"));
             FormsAlerts.Answers.Enqueue("Later");
             await list.ViewModel.AddNewBudgetCommand.ExecuteAsync();
-            Assert.Equal("You've reached the limit of 2 budgets, purchase a subscription to add more budgets", LastAlert);
+            Assert.Equal("You've reached the limit of 2 budgets, purchase a subscription to add more budgets", TestApp.LastAlert);
             Assert.IsType<BudgetPage>(TestApp.CurrentPage);
 
             FormsAlerts.Answers.Enqueue("Purchase");
             await list.ViewModel.AddNewBudgetCommand.ExecuteAsync();
             TestApp.WaitUntil(() => TestApp.CurrentPage is AvailableSubscriptionsPage);
         }
-
-        private static string LastAlert => FormsAlerts.Shown.Last().Message;
 
         private static object Row(BudgetItemViewModel b) => (b.Name, b.ThresholdValue, b.CurrentValue, b.Percent, b.DurationText);
 
@@ -199,15 +197,12 @@ namespace BrareRix.Tests
         /// <summary>Flips the switches of these rows in the open popup, as the user taps them, then closes it.</summary>
         private static async Task Toggle<T>(bool on, params Func<T, bool>[] rows)
         {
-            var switches = Descendants(PopupNavigation.Instance.PopupStack.Last()).OfType<Switch>().ToList();
+            var switches = TestApp.Find<Switch>(PopupNavigation.Instance.PopupStack.Last()).ToList();
             foreach (var row in rows)
             {
                 switches.Single(s => s.BindingContext is T item && row(item)).IsToggled = on;
             }
             await PopupNavigation.Instance.PopAsync();
         }
-
-        private static IEnumerable<Element> Descendants(Element element) =>
-            ((IElementController)element).LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
     }
 }

@@ -49,14 +49,14 @@ namespace BrareRix.Tests
             Assert.Equal("Title is required", Assert.Single(FormsAlerts.Shown).Message);
             Assert.Same(add, TestApp.CurrentPage);
 
-            Find<Entry>(add)[0].Text = "Trip";
-            Find<Entry>(add)[1].Text = "1200";
+            TestApp.Find<Entry>(add).ElementAt(0).Text = "Trip";
+            TestApp.Find<Entry>(add).ElementAt(1).Text = "1200";
             var target = DateTime.Now.Date.AddDays(100);
             add.FindByName<DatePicker>("datePicker").Date = target;
             var picker = add.FindByName<Picker>("picker");
             Assert.Equal(new[] { "Groceries", "Salary", "Transport" }, picker.ItemsSource.Cast<string>());
             picker.SelectedItem = "Transport";
-            Find<Editor>(add)[0].Text = "Japan";
+            TestApp.Find<Editor>(add).First().Text = "Japan";
             // 1200 over the three whole months left.
             Assert.Equal("$400 per month", add.ViewModel.SuggestedSavingsText);
 
@@ -73,8 +73,8 @@ namespace BrareRix.Tests
             TestApp.WaitUntil(() => edit.ViewModel.Category == "Transport");
             Assert.Equal(("Car", 1000m), (edit.ViewModel.Title, decimal.Parse(edit.ViewModel.CostText)));
 
-            Find<Entry>(edit)[0].Text = "Van";
-            Find<Entry>(edit)[1].Text = "2500";
+            TestApp.Find<Entry>(edit).ElementAt(0).Text = "Van";
+            TestApp.Find<Entry>(edit).ElementAt(1).Text = "2500";
             await edit.ViewModel.SaveCommand.ExecuteAsync();
             var item = WaitForDreams().CurrentDreams[0];
             Assert.Equal(("Van", "$2.5K"), (item.Title, item.CostText));
@@ -122,7 +122,7 @@ namespace BrareRix.Tests
         {
             var dreams = await OpenDreams(false, ("Car", 1000m), ("House", 8000m));
             var house = dreams.CurrentDreams[1];
-            Find<Button>(TestApp.CurrentPage).Single(b => b.Text == "Move up" && b.BindingContext == house).SendClicked();
+            TestApp.Find<Button>(TestApp.CurrentPage).Single(b => b.Text == "Move up" && b.BindingContext == house).SendClicked();
 
             TestApp.WaitUntil(() => dreams.CurrentDreams.FirstOrDefault()?.Title == "House");
             Assert.Equal(new[] { ("House", 1), ("Car", 2) }, (await StoredDreams()).Select(d => (d.Title, d.Priority)));
@@ -170,7 +170,5 @@ namespace BrareRix.Tests
         private static async Task<List<DreamVm>> StoredDreams() =>
             (await new DreamRepository().GetDreams(DreamFilter.All, DreamOrder.Ascending)).Succeeded().Dreams;
 
-        private static List<T> Find<T>(Element element) => ((IElementController)element).LogicalChildren
-            .SelectMany(child => (child is T found ? new[] { found } : new T[0]).Concat(Find<T>(child))).ToList();
     }
 }

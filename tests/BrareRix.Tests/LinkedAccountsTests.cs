@@ -17,14 +17,12 @@ namespace BrareRix.Tests
 {
     public class LinkedAccountsTests
     {
-        /// <summary>A new user's list; the account states an earlier user left (kept per device, not per user) are dropped first.</summary>
+        /// <summary>A new user's list.</summary>
         private static async Task<LinkedAccountsPage> OpenList(bool linkAccounts, int accounts)
         {
-            AppSettings.SaveOfflineLinkedAccounts(new List<KeyValuePair<string, bool>>());
             await TestApp.StartAtDashboard(linkAccounts);
             FormsAlerts.Clear();
-            var dashboard = (DashBoardPage)((NavigationPage)Application.Current.MainPage).RootPage;
-            await dashboard.ViewModel.LinkAccountsCommand.ExecuteAsync();
+            await TestApp.Dashboard.ViewModel.LinkAccountsCommand.ExecuteAsync();
             TestApp.WaitUntil(() => TestApp.CurrentPage is LinkedAccountsPage page
                 && !page.ViewModel.IsLoading && page.ViewModel.Accounts.Count == accounts);
             return (LinkedAccountsPage)TestApp.CurrentPage;
@@ -60,7 +58,7 @@ namespace BrareRix.Tests
             var link = (LinkAccountPage)TestApp.CurrentPage;
             var html = Assert.IsType<HtmlWebViewSource>(link.FindByName<WebView>("webView").Source).Html;
             Assert.Contains($"lang=\"{AppSettings.Locale.Replace('_', '-')}\"", html);
-            await PostForm(html);
+            await ApiServer.PostFastlinkForm(html);
 
             await link.ViewModel.CloseCommand.ExecuteAsync();
             Assert.IsType<SecuritySummaryModalPage>(TestApp.CurrentPage);
@@ -108,17 +106,6 @@ namespace BrareRix.Tests
             var intent = AndroidDevice.Current.Intents.Last();
             Assert.Equal(Android.Content.Intent.ActionView, intent.Action);
             Assert.Equal(AppConstants.SecurityComplianceUrl, intent.Data.ToString());
-        }
-
-        /// <summary>Posts the page's form as the browser would: hidden fields and the first choice of each radio.</summary>
-        private static async Task PostForm(string html)
-        {
-            var action = WebUtility.HtmlDecode(Regex.Match(html, "<form[^>]*action=\"([^\"]+)\"").Groups[1].Value);
-            var fields = Regex.Matches(html, "<input[^>]*name=\"([^\"]+)\"[^>]*value=\"([^\"]*)\"")
-                .GroupBy(m => m.Groups[1].Value)
-                .ToDictionary(g => g.Key, g => WebUtility.HtmlDecode(g.First().Groups[2].Value));
-            using var http = new HttpClient();
-            (await http.PostAsync(action, new FormUrlEncodedContent(fields))).EnsureSuccessStatusCode();
         }
     }
 }

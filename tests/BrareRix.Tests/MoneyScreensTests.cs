@@ -26,11 +26,11 @@ namespace BrareRix.Tests
         {
             await Start();
             var summary = TestApp.CurrentPage;
-            await Dashboard.ViewModel.GoToSummaryCommand.ExecuteAsync();
+            await TestApp.Dashboard.ViewModel.GoToSummaryCommand.ExecuteAsync();
             Assert.Same(summary, TestApp.CurrentPage);
             Menu.ExpandVisualizeMenuCommand.Execute(null);
             Menu.ExpandTalkToUsMenuCommand.Execute(null);
-            Assert.True(Dashboard.Master.FindByName<StackLayout>("visualizeMenu").IsVisible && Dashboard.Master.FindByName<StackLayout>("talkToUsMenu").IsVisible);
+            Assert.True(TestApp.Dashboard.Master.FindByName<StackLayout>("visualizeMenu").IsVisible && TestApp.Dashboard.Master.FindByName<StackLayout>("talkToUsMenu").IsVisible);
 
             var m = Menu;
             foreach (var (command, page) in new (ICommand, Type)[] {
@@ -40,7 +40,7 @@ namespace BrareRix.Tests
                 (m.SettingsCommand, typeof(SettingsPage)), (m.GoToAvailableSubscriptionsCommand, typeof(AvailableSubscriptionsPage)), (m.GoToSummaryCommand, typeof(SummaryPage)) })
             {
                 command.Execute(null);
-                TestApp.WaitUntil(() => page.IsInstanceOfType(TestApp.CurrentPage) && ((NavigationPage)Dashboard.Detail).CurrentPage == TestApp.CurrentPage);
+                TestApp.WaitUntil(() => page.IsInstanceOfType(TestApp.CurrentPage) && ((NavigationPage)TestApp.Dashboard.Detail).CurrentPage == TestApp.CurrentPage);
             }
         }
 
@@ -111,7 +111,7 @@ namespace BrareRix.Tests
             page.ViewModel.SelectCategoriesCommand.Execute(null);
             var popup = Assert.IsType<CategoryTogglePopupPage>(PopupNavigation.Instance.PopupStack.Last());
             popup.FindByName<SfAutoComplete>("autoComplete").SelectedItem = "Transport";
-            Find<Switch>(popup).Single(s => ((CategoryItemViewModel)s.BindingContext).Category == "Groceries").IsToggled = false;
+            TestApp.Find<Switch>(popup).Single(s => ((CategoryItemViewModel)s.BindingContext).Category == "Groceries").IsToggled = false;
             await PopupNavigation.Instance.PopAsync();
             Assert.Equal(new[] { 30d, 50 }, Points(chart));
             Assert.Equal(2, chart.Series.Count);
@@ -134,7 +134,7 @@ namespace BrareRix.Tests
             var page = Open<TransactionDetailPage>(spending.Expenses[1].ShowDetailCommand);
             var detail = page.ViewModel;
             Assert.Equal("Transport Transactions (2) $80 TRAIN BUS", $"{detail.Category} {detail.TransactionCountText} {detail.TotalAmountText} {string.Join(" ", detail.Transactions.Select(t => t.Label))}");
-            Find<Entry>(page).Single().Text = "bu";
+            TestApp.Find<Entry>(page).Single().Text = "bu";
             var bus = Assert.Single(detail.Transactions);
 
             var change = Open<ChangeTransactionCategoryPage>(bus.ChangeTransactionCategoryCommand);
@@ -158,14 +158,14 @@ namespace BrareRix.Tests
             TestApp.WaitUntil(() => page.ViewModel.Accounts.Count == 2);
             page.ViewModel.ManageAccountsCommand.Execute(null);
             var popup = Assert.IsType<AccountTogglePopupPage>(PopupNavigation.Instance.PopupStack.Last());
-            Find<Switch>(popup).Single(s => ((LinkedAccountItemViewModel)s.BindingContext).Id == 7002).IsToggled = false;
+            TestApp.Find<Switch>(popup).Single(s => ((LinkedAccountItemViewModel)s.BindingContext).Id == 7002).IsToggled = false;
             var accounts = new YodleeRepository();
             TestApp.WaitUntil(() => !accounts.GetAccounts().Result.Account.Single(a => a.Id == 7002).IsActive);
             await PopupNavigation.Instance.PopAsync();
 
             var payDay = DateTime.UtcNow.Date.AddDays(-3);
             page.FindByName<DatePicker>("lastCreditDatePicker").Date = payDay;
-            Find<Picker>(page).Single().SelectedItem = "Weekly";
+            TestApp.Find<Picker>(page).Single().SelectedItem = "Weekly";
             Assert.Equal($"Potential per week, from {Day(payDay.AddDays(-7))} to {Day(payDay)}", page.ViewModel.PotentialSummary);
             page.ViewModel.SaveCommand.Execute(null);
             TestApp.WaitUntil(() => TestApp.CurrentPage is SummaryPage && summary.SavingRecurrance == "per week");
@@ -196,14 +196,11 @@ namespace BrareRix.Tests
             Assert.Empty(FormsAlerts.Shown);
         }
 
-        private static DashBoardPage Dashboard => (DashBoardPage)((NavigationPage)Xamarin.Forms.Application.Current.MainPage).RootPage;
+        private static MenuViewModel Menu => ((MenuPage)TestApp.Dashboard.Master).ViewModel;
 
-        private static MenuViewModel Menu => ((MenuPage)Dashboard.Master).ViewModel;
-
-        /// <summary>A new user's dashboard (no account states kept from earlier users) once it has synced the user's filter: the month to today.</summary>
+        /// <summary>A new user's dashboard once it has synced the user's filter: the month to today.</summary>
         private static async Task Start(bool linkAccounts = true)
         {
-            AppSettings.SaveOfflineLinkedAccounts(new List<KeyValuePair<string, bool>>());
             await TestApp.StartAtDashboard(linkAccounts);
             TestApp.WaitUntil(() => AppSettings.IncomeRecurrance == "Monthly" && AppSettings.To == DateTime.UtcNow.ToString("yyyy-MM-dd"));
             FormsAlerts.Clear();
@@ -215,9 +212,6 @@ namespace BrareRix.Tests
             TestApp.WaitUntil(() => TestApp.CurrentPage is T);
             return (T)TestApp.CurrentPage;
         }
-
-        private static IEnumerable<T> Find<T>(Element element) =>
-            (element is T found ? new[] { found } : new T[0]).Concat(((IElementController)element).LogicalChildren.SelectMany(Find<T>));
 
         private static IEnumerable<double> Points(SfChart chart) => ((List<DataPoint>)chart.Series[0].ItemsSource).Select(p => p.YValue);
 

@@ -26,30 +26,22 @@ namespace BrareRix.Tests
 {
     public class SettingsAndAppEventsTests
     {
-        private static DashBoardPage Root => (DashBoardPage)((NavigationPage)Application.Current.MainPage).RootPage;
-
-        private static string LastAlert => FormsAlerts.Shown.Last().Message;
-
         private static string[] Opened => AndroidDevice.Current.Intents.Where(i => i.Data != null).Select(i => i.Data.ToString()).ToArray();
-
-        private static IEnumerable<Element> Tree(Element e) => ((IElementController)e).LogicalChildren.SelectMany(Tree).Prepend(e);
-
-        private static IEnumerable<T> Controls<T>(Element page) => Tree(page).OfType<T>();
 
         /// <summary>Settings from the menu, once the menu has the profile whose email Settings reads.</summary>
         private static async Task<(string Email, SettingsViewModel Settings)> OpenSettings()
         {
             var email = await TestApp.StartAtDashboard();
-            TestApp.WaitUntil(() => ((MenuPage)Root.Master).ViewModel.Email != null);
+            TestApp.WaitUntil(() => ((MenuPage)TestApp.Dashboard.Master).ViewModel.Email != null);
             FormsAlerts.Clear();
-            await Root.ViewModel.SettingsCommand.ExecuteAsync();
+            await TestApp.Dashboard.ViewModel.SettingsCommand.ExecuteAsync();
             TestApp.WaitUntil(() => TestApp.CurrentPage is SettingsPage);
             return (email, ((SettingsPage)TestApp.CurrentPage).ViewModel);
         }
 
         private static async Task<RealitySubscriptionItemViewModel> OpenSubscriptions()
         {
-            await Root.ViewModel.GoToAvailableSubscriptionsCommand.ExecuteAsync();
+            await TestApp.Dashboard.ViewModel.GoToAvailableSubscriptionsCommand.ExecuteAsync();
             TestApp.WaitUntil(() => (TestApp.CurrentPage as AvailableSubscriptionsPage)?.ViewModel.RealitySubscriptions != null);
             return Assert.Single(((AvailableSubscriptionsPage)TestApp.CurrentPage).ViewModel.RealitySubscriptions);
         }
@@ -71,9 +63,9 @@ namespace BrareRix.Tests
         {
             var (email, settings) = await OpenSettings();
             var page = (SettingsPage)TestApp.CurrentPage;
-            Assert.Superset(new HashSet<string> { email, "Free", "2 accounts, 2 budgets", "1.0.0" }, Controls<Label>(page).Select(l => l.Text).ToHashSet());
+            Assert.Superset(new HashSet<string> { email, "Free", "2 accounts, 2 budgets", "1.0.0" }, TestApp.Find<Label>(page).Select(l => l.Text).ToHashSet());
 
-            Controls<Picker>(page).Single().SelectedItem = settings.Locales.Single(l => l.Value == "en_AU");
+            TestApp.Find<Picker>(page).Single().SelectedItem = settings.Locales.Single(l => l.Value == "en_AU");
             Assert.Equal("en_AU", AppSettings.Locale);
         }
 
@@ -87,7 +79,7 @@ namespace BrareRix.Tests
 
             settings.ShowSecurityPopupCommand.Execute();
             var summary = Assert.IsType<SecuritySummaryModalPage>(TestApp.CurrentPage);
-            Assert.False(Controls<Button>(summary).Single(b => b.Text == "Continue").IsVisible);
+            Assert.False(TestApp.Find<Button>(summary).Single(b => b.Text == "Continue").IsVisible);
         }
 
         [Fact]
@@ -95,18 +87,18 @@ namespace BrareRix.Tests
         {
             await (await OpenSettings()).Settings.ChangePinCommand.ExecuteAsync();
             var change = Assert.IsType<ChangePinPage>(TestApp.CurrentPage);
-            var entries = Controls<Entry>(change).ToList();
+            var entries = TestApp.Find<Entry>(change).ToList();
             entries[0].Text = "5678";
             entries[1].Text = "5679";
             await change.ViewModel.SaveCommand.ExecuteAsync();
-            Assert.Equal("Pin do not match", LastAlert);
+            Assert.Equal("Pin do not match", TestApp.LastAlert);
 
             entries[1].Text = "5678";
             await change.ViewModel.SaveCommand.ExecuteAsync();
             TestApp.WaitUntil(() => TestApp.CurrentPage is SettingsPage);
             TestApp.Start();
             TestApp.EnterPin("1234");
-            Assert.Contains("3 attempts left", LastAlert);
+            Assert.Contains("3 attempts left", TestApp.LastAlert);
             TestApp.EnterPin("5678");
             TestApp.WaitUntil(() => TestApp.CurrentPage is SummaryPage);
         }
@@ -171,7 +163,7 @@ namespace BrareRix.Tests
         public async Task FeedbackShowsTheFormAddressInItsWebView()
         {
             await TestApp.StartAtDashboard();
-            Root.ViewModel.FeedbackCommand.Execute();
+            TestApp.Dashboard.ViewModel.FeedbackCommand.Execute();
             var feedback = Assert.IsType<FeedbackModalPage>(TestApp.CurrentPage);
             Assert.Equal("https://forms.example/feedback", Assert.IsType<UrlWebViewSource>(feedback.FindByName<WebView>("webView").Source).Url);
         }
@@ -181,11 +173,11 @@ namespace BrareRix.Tests
         {
             await TestApp.StartAtDashboard();
             FormsAlerts.Answers.Enqueue("May be later");
-            await Root.ViewModel.RateUsCommand.ExecuteAsync();
+            await TestApp.Dashboard.ViewModel.RateUsCommand.ExecuteAsync();
             Assert.Empty(Opened);
 
             FormsAlerts.Answers.Enqueue("Rate us");
-            await Root.ViewModel.RateUsCommand.ExecuteAsync();
+            await TestApp.Dashboard.ViewModel.RateUsCommand.ExecuteAsync();
             Assert.Equal(new[] { "market://details?id=com.brarerix.app" }, Opened);
         }
 
@@ -202,7 +194,7 @@ namespace BrareRix.Tests
                 Assert.Equal(("Update for an improved experience", "Update Now"), (FormsAlerts.Shown.Last().Title, FormsAlerts.Shown.Last().Answer));
 
                 FormsAlerts.Answers.Enqueue("Close");
-                await Root.ViewModel.GetCurrentVersionCommand.ExecuteAsync();
+                await TestApp.Dashboard.ViewModel.GetCurrentVersionCommand.ExecuteAsync();
                 Assert.Single(Opened);
             }
             finally
@@ -240,9 +232,9 @@ namespace BrareRix.Tests
             {
                 Connectivity.SetNetworkAccess(NetworkAccess.None);
                 Connectivity.SetNetworkAccess(NetworkAccess.None);
-                await Root.ViewModel.GetCurrentVersionCommand.ExecuteAsync();
+                await TestApp.Dashboard.ViewModel.GetCurrentVersionCommand.ExecuteAsync();
                 Assert.Equal(new[] { "Offline", App.AppName }, FormsAlerts.Shown.Select(a => a.Title));
-                Assert.Equal(AppConstants.NoInternetMessage, LastAlert);
+                Assert.Equal(AppConstants.NoInternetMessage, TestApp.LastAlert);
             }
             finally
             {

@@ -23,8 +23,6 @@ namespace BrareRix.Tests
             return Assert.IsType<LoginPage>(TestApp.CurrentPage);
         }
 
-        private static string LastAlert => FormsAlerts.Shown.Last().Message;
-
         [Fact]
         public async Task LoginStoresTokensAndAsksForANewPin()
         {
@@ -34,13 +32,13 @@ namespace BrareRix.Tests
 
             login.ViewModel.Email = email;
             await login.ViewModel.SigninCommand.ExecuteAsync();
-            Assert.Equal("Please Enter Password.", LastAlert);
+            Assert.Equal("Please Enter Password.", TestApp.LastAlert);
             Assert.IsType<LoginPage>(TestApp.CurrentPage);
 
             login.ViewModel.Email = email;
             login.ViewModel.Password = "wrong-one";
             await login.ViewModel.SigninCommand.ExecuteAsync();
-            Assert.Equal("The email or password is incorrect", LastAlert.Trim());
+            Assert.Equal("The email or password is incorrect", TestApp.LastAlert.Trim());
 
             login.ViewModel.Email = email;
             login.ViewModel.Password = ApiServer.Password;
@@ -78,7 +76,7 @@ namespace BrareRix.Tests
             forgot.ViewModel.Email = email;
             forgot.ViewModel.SubmitCommand.Execute();
             TestApp.WaitUntil(() => TestApp.CurrentPage is LoginPage);
-            Assert.StartsWith("Check your mailbox", LastAlert);
+            Assert.StartsWith("Check your mailbox", TestApp.LastAlert);
         }
 
         [Fact]
@@ -94,7 +92,7 @@ namespace BrareRix.Tests
             setPin.ViewModel.Pin = "1234";
             setPin.ViewModel.ConfirmPin = "4321";
             await setPin.ViewModel.SaveCommand.ExecuteAsync();
-            Assert.Equal("Pin do not match", LastAlert);
+            Assert.Equal("Pin do not match", TestApp.LastAlert);
             Assert.False(AppSettings.PinExists(login.Authentication.UserName));
 
             setPin.ViewModel.ConfirmPin = "1234";
@@ -111,8 +109,8 @@ namespace BrareRix.Tests
             await TestApp.StartAtDashboard();
 
             Assert.NotEqual(oldToken, AppSettings.RefreshToken);
-            Assert.IsType<MenuPage>(Dashboard.Master);
-            Assert.Equal(nameof(SummaryViewModel), Dashboard.CurrentDetailViewModel());
+            Assert.IsType<MenuPage>(TestApp.Dashboard.Master);
+            Assert.Equal(nameof(SummaryViewModel), TestApp.Dashboard.CurrentDetailViewModel());
         }
 
         [Fact]
@@ -161,13 +159,11 @@ namespace BrareRix.Tests
         public async Task LogoutClearsTheTokensAndShowsLogin()
         {
             await TestApp.StartAtDashboard();
-            ((MenuPage)Dashboard.Master).ViewModel.LogoutCommand.Execute();
+            ((MenuPage)TestApp.Dashboard.Master).ViewModel.LogoutCommand.Execute();
 
             TestApp.WaitUntil(() => TestApp.CurrentPage is LoginPage);
             Assert.Equal(string.Empty, AppSettings.AccessToken);
             Assert.Equal(string.Empty, AppSettings.RefreshToken);
         }
-
-        private static DashBoardPage Dashboard => (DashBoardPage)((NavigationPage)Application.Current.MainPage).RootPage;
     }
 }

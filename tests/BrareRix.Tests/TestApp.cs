@@ -32,10 +32,12 @@ namespace BrareRix.Tests
         /// <summary>
         /// A new user signed in as LoginViewModel leaves one (tokens, email, password, scheme) with
         /// the PIN 1234, optionally with the bank's first provider linked; the app is started and
-        /// the PIN entered, so the dashboard shows its summary. Returns the user's email.
+        /// the PIN entered, so the dashboard shows its summary. The account states that an earlier
+        /// user left are dropped first, since the app keeps them per device. Returns the email.
         /// </summary>
         public static async Task<string> StartAtDashboard(bool linkAccounts = false)
         {
+            AppSettings.SaveOfflineLinkedAccounts(new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, bool>>());
             var login = await ApiServer.SignInNewUser();
             var email = login.Authentication.UserName;
             AppSettings.YodleeAccount = email;
@@ -76,6 +78,16 @@ namespace BrareRix.Tests
                 Thread.Sleep(50);
             }
         }
+
+        public static DashBoardPage Dashboard => (DashBoardPage)((NavigationPage)Application.Current.MainPage).RootPage;
+
+        public static string LastAlert => Xamarin.Forms.Platform.Android.FormsAlerts.Shown.Last().Message;
+
+        /// <summary>
+        /// The element's descendants of type T, in the order they stand.
+        /// </summary>
+        public static System.Collections.Generic.IEnumerable<T> Find<T>(Element element) =>
+            ((IElementController)element).LogicalChildren.SelectMany(child => (child is T found ? new[] { found } : new T[0]).Concat(Find<T>(child)));
 
         /// <summary>
         /// The page on screen: the top modal, else the main page, through navigation and
