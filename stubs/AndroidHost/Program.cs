@@ -49,7 +49,7 @@ namespace AndroidHost
                         Pages(Application.Current.MainPage).OfType<MasterDetailPage>().First().IsPresented = true;
                         break;
                     case "back":
-                        page.SendBackButtonPressed();
+                        Application.Current.MainPage.SendBackButtonPressed();
                         break;
                     case "answer":
                         FormsAlerts.Answers.Enqueue(argument);
