@@ -31,39 +31,51 @@ namespace MvvmCross.Forms.Views
         IMvxFormsPagePresenter FormsPagePresenter { get; set; }
     }
 
+    /// <summary>What both page bases do: ViewModel sets the BindingContext; Appearing/Disappearing drive its lifecycle.</summary>
+    internal sealed class MvxPageLifecycle
+    {
+        public IMvxViewModel ViewModel { get; private set; }
+
+        public void SetViewModel(Page page, IMvxViewModel viewModel, Action onViewModelSet)
+        {
+            ViewModel = viewModel;
+            page.BindingContext = viewModel;
+            viewModel?.ViewCreated();
+            onViewModelSet();
+        }
+
+        public void Appearing(Action baseAppearing)
+        {
+            ViewModel?.ViewAppearing();
+            baseAppearing();
+            ViewModel?.ViewAppeared();
+        }
+
+        public void Disappearing(Action baseDisappearing)
+        {
+            ViewModel?.ViewDisappearing();
+            baseDisappearing();
+            ViewModel?.ViewDisappeared();
+        }
+    }
+
     public class MvxContentPage : ContentPage, IMvxFormsView
     {
-        private IMvxViewModel mViewModel;
+        private readonly MvxPageLifecycle mLifecycle = new MvxPageLifecycle();
 
         public IMvxViewModel ViewModel
         {
-            get => mViewModel;
-            set
-            {
-                mViewModel = value;
-                BindingContext = value;
-                value?.ViewCreated();
-                OnViewModelSet();
-            }
+            get => mLifecycle.ViewModel;
+            set => mLifecycle.SetViewModel(this, value, OnViewModelSet);
         }
 
         protected virtual void OnViewModelSet()
         {
         }
 
-        protected override void OnAppearing()
-        {
-            ViewModel?.ViewAppearing();
-            base.OnAppearing();
-            ViewModel?.ViewAppeared();
-        }
+        protected override void OnAppearing() => mLifecycle.Appearing(base.OnAppearing);
 
-        protected override void OnDisappearing()
-        {
-            ViewModel?.ViewDisappearing();
-            base.OnDisappearing();
-            ViewModel?.ViewDisappeared();
-        }
+        protected override void OnDisappearing() => mLifecycle.Disappearing(base.OnDisappearing);
     }
 
     public class MvxContentPage<TViewModel> : MvxContentPage where TViewModel : class, IMvxViewModel
@@ -77,37 +89,21 @@ namespace MvvmCross.Forms.Views
 
     public class MvxMasterDetailPage : MasterDetailPage, IMvxFormsView
     {
-        private IMvxViewModel mViewModel;
+        private readonly MvxPageLifecycle mLifecycle = new MvxPageLifecycle();
 
         public IMvxViewModel ViewModel
         {
-            get => mViewModel;
-            set
-            {
-                mViewModel = value;
-                BindingContext = value;
-                value?.ViewCreated();
-                OnViewModelSet();
-            }
+            get => mLifecycle.ViewModel;
+            set => mLifecycle.SetViewModel(this, value, OnViewModelSet);
         }
 
         protected virtual void OnViewModelSet()
         {
         }
 
-        protected override void OnAppearing()
-        {
-            ViewModel?.ViewAppearing();
-            base.OnAppearing();
-            ViewModel?.ViewAppeared();
-        }
+        protected override void OnAppearing() => mLifecycle.Appearing(base.OnAppearing);
 
-        protected override void OnDisappearing()
-        {
-            ViewModel?.ViewDisappearing();
-            base.OnDisappearing();
-            ViewModel?.ViewDisappeared();
-        }
+        protected override void OnDisappearing() => mLifecycle.Disappearing(base.OnDisappearing);
     }
 
     public class MvxMasterDetailPage<TViewModel> : MvxMasterDetailPage where TViewModel : class, IMvxViewModel
