@@ -1,7 +1,8 @@
 // Stand-in for the Android device itself (not served here), a plain stand-in that a host or test
 // drives: it starts activities by type, runs the starts, finishes and service starts/stops that
-// the code asks for after the current callback (as Android's main loop does), records every
-// intent started, and answers PackageManager from the app's AndroidManifest.xml.
+// the code asks for on the main thread (Looper.MainLooper) after the current callback, as
+// Android's main loop does, records every intent started, and answers PackageManager from the
+// app's AndroidManifest.xml.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,6 +12,7 @@ using System.Threading;
 using System.Xml.Linq;
 using Android.Content;
 using Android.Content.PM;
+using Android.OS;
 
 namespace Android.App
 {
@@ -238,10 +240,16 @@ namespace Android.App
             activity.PerformDestroy();
         }
 
-        /// <summary>Runs action after the callback in progress, or now when none is; the thread
-        /// that finds the device idle runs everything queued until the queue is empty.</summary>
+        /// <summary>Runs action on the main thread after the callback in progress, or now when none
+        /// is; called from another thread, it waits until the main thread has run it.</summary>
         private void Post(Action action)
         {
+            if (!Looper.MainLooper.IsCurrentThread)
+            {
+                Looper.MainLooper.Send(() => Post(action));
+                return;
+            }
+
             lock (mGate)
             {
                 mPending.Enqueue(action);

@@ -1,7 +1,7 @@
 // Stand-in for Xamarin.Forms.Platform.Android's Forms class (not served here), a plain stand-in:
-// Init gives Forms core its platform services. Every thread counts as the main thread, so
-// BeginInvokeOnMainThread runs at once on the calling thread; timers run on a background timer;
-// animations end at once; sizes are plain numbers.
+// Init gives Forms core its platform services. BeginInvokeOnMainThread and timer callbacks run
+// on the device's main thread (Looper.MainLooper), as on Android; animations end at once; sizes
+// are plain numbers.
 using System;
 using System.IO;
 using System.Linq;
@@ -50,13 +50,13 @@ namespace Xamarin.Forms.Platform.Android
     {
         private static readonly HttpClient mHttp = new HttpClient();
 
-        public bool IsInvokeRequired => false;
+        public bool IsInvokeRequired => !Looper.MainLooper.IsCurrentThread;
 
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
         public string RuntimePlatform => Device.Android;
 
-        public void BeginInvokeOnMainThread(Action action) => action();
+        public void BeginInvokeOnMainThread(Action action) => Looper.MainLooper.Post(action);
 
         public Ticker CreateTicker() => new ImmediateTicker();
 
@@ -101,12 +101,12 @@ namespace Xamarin.Forms.Platform.Android
         public void OpenUriAction(Uri uri) => global::Android.App.Application.Context.StartActivity(
             new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(uri.OriginalString)).SetFlags(ActivityFlags.NewTask));
 
-        /// <summary>The callback runs on a background timer, again after each interval while it
-        /// answers true; a callback that throws is printed and not run again.</summary>
+        /// <summary>The callback runs on the main thread after each interval while it answers
+        /// true; a callback that throws is printed and not run again.</summary>
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
-            timer = new Timer(state =>
+            timer = new Timer(state => Looper.MainLooper.Post(() =>
             {
                 bool again;
                 try
@@ -127,7 +127,7 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     timer.Dispose();
                 }
-            });
+            }));
             timer.Change(interval, Timeout.InfiniteTimeSpan);
         }
 

@@ -20,6 +20,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task ListShowsTheServersBudgetsWithTheirStatisticsOrTheEmptyState()
         {
+            await TestApp.ToMainThread();
             var list = await SignInWith();
             Assert.True(TestApp.Find<Label>(list).Single(l => l.Text == "No budgets yet").IsVisible);
 
@@ -34,6 +35,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task CreateAsksForNameAndAmountThenSavesTheChosenAccountsAndCategories()
         {
+            await TestApp.ToMainThread();
             await (await SignInWith()).ViewModel.AddNewBudgetCommand.ExecuteAsync();
             var create = Assert.IsType<CreateBudgetPage>(TestApp.CurrentPage);
             var entries = TestApp.Find<Entry>(create).ToList();
@@ -63,6 +65,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task EditOpensTheBudgetAndSavesTheChangedAmountFrequencyAndCategories()
         {
+            await TestApp.ToMainThread();
             await SignInWith(("Food", 400, 2, "[1]"));
             var create = await Open(0);
             var entries = TestApp.Find<Entry>(create).ToList();
@@ -86,6 +89,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task EditShowsAllOnlyForABudgetOfEveryCategoryAndKeepsAPartOne()
         {
+            await TestApp.ToMainThread();
             await SignInWith(("Food", 400, 2, "[1,2]"), ("Everything", 500, 2, "[1,2,3]"));
             var configure = await Next(await Open(1));
             Assert.Equal("2 categorie(s) selected", configure.ViewModel.TotalSelectedCategories);
@@ -99,6 +103,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task AFortnightlyBudgetEditsToo()
         {
+            await TestApp.ToMainThread();
             await SignInWith(("Trips", 100, 1, "[2]"));
             var create = await Open(0);
             Assert.Equal("Fortnightly", TestApp.Find<Picker>(create).Single().SelectedItem);
@@ -113,6 +118,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task DeleteFromEitherScreenRemovesTheBudget()
         {
+            await TestApp.ToMainThread();
             await SignInWith(("Food", 400, 2, "[1]"), ("Bus", 50, 0, "[2]"));
             await (await Open(0)).ViewModel.DeleteCommand.ExecuteAsync();
             Assert.Equal("Food", WaitForList(1).ViewModel.Budgets.Single().Name);
@@ -125,6 +131,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task AtTheLimitAddingOffersTheSubscriptions()
         {
+            await TestApp.ToMainThread();
             var list = await SignInWith(("Food", 400, 2, "[1]"), ("Bus", 50, 0, "[2]"));
             FormsAlerts.Answers.Enqueue("Later");
             await list.ViewModel.AddNewBudgetCommand.ExecuteAsync();

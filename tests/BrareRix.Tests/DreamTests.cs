@@ -22,6 +22,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task DashboardListsCurrentAndCompletedDreamsWithProgressAndTotal()
         {
+            await TestApp.ToMainThread();
             var dreams = await OpenDreams(true, ("Car", 1000m), ("House", 8000m), ("Bike", 500m));
             (await new DreamRepository().CompleteDream(new[] { dreams.CurrentDreams[2].Id })).Succeeded();
             dreams.LoadData();
@@ -42,6 +43,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task AddShowsSuggestedSavingsStoresTheDreamAndListsIt()
         {
+            await TestApp.ToMainThread();
             await (await OpenDreams(false)).AddNewDreamCommand.ExecuteAsync();
             TestApp.WaitUntil(() => TestApp.CurrentPage is AddNewDreamPage page && !page.ViewModel.IsLoading);
             var add = (AddNewDreamPage)TestApp.CurrentPage;
@@ -69,6 +71,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task EditOpensTheDreamsValuesAndSavesAChange()
         {
+            await TestApp.ToMainThread();
             var edit = OpenDream(await OpenDreams(false, ("Car", 1000m)), 0);
             TestApp.WaitUntil(() => edit.ViewModel.Category == "Transport");
             Assert.Equal(("Car", 1000m), (edit.ViewModel.Title, decimal.Parse(edit.ViewModel.CostText)));
@@ -85,6 +88,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task DeleteRemovesTheDreamOnlyOnceConfirmed()
         {
+            await TestApp.ToMainThread();
             var dreams = await OpenDreams(false, ("Car", 1000m));
             var edit = OpenDream(dreams, 0);
             FormsAlerts.Answers.Enqueue("No");
@@ -102,6 +106,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task CompleteMovesAFundedDreamToCompletedAndRefusesBelowFullProgress()
         {
+            await TestApp.ToMainThread();
             var dreams = await OpenDreams(true, ("Car", 1000m), ("House", 8000m));
             var house = OpenDream(dreams, 1);
             await house.ViewModel.CompleteCommand.ExecuteAsync();
@@ -120,6 +125,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task MoveUpChangesThePriorityOnTheServer()
         {
+            await TestApp.ToMainThread();
             var dreams = await OpenDreams(false, ("Car", 1000m), ("House", 8000m));
             var house = dreams.CurrentDreams[1];
             TestApp.Find<Button>(TestApp.CurrentPage).Single(b => b.Text == "Move up" && b.BindingContext == house).SendClicked();
@@ -131,6 +137,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task LinkButtonOpensLinkedAccountsWhenNoneAreLinked()
         {
+            await TestApp.ToMainThread();
             var dreams = await OpenDreams(false);
             Assert.True(dreams.ShowLinkAccount);
             await dreams.GoToLinkAccountCommand.ExecuteAsync();

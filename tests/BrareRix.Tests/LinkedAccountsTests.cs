@@ -34,6 +34,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task ListShowsTheServersAccountsAndSavesTheOfflineCopy()
         {
+            await TestApp.ToMainThread();
             var list = (await OpenList(true, 2)).ViewModel;
 
             Assert.Equal(new[] { "Test Bank", "Test Bank" }, list.Accounts.Select(a => a.ProviderName));
@@ -45,6 +46,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task LinkingShowsTheSecuritySummaryOnceThenTheFastlinkPageLinksTheBank()
         {
+            await TestApp.ToMainThread();
             AppSettings.ShowSecurityPopup = true;
             var list = (await OpenList(false, 0)).ViewModel;
             Assert.True(list.HasNoAccount);
@@ -71,6 +73,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task UnlinkNeedsConfirmationThenRemovesTheAccount()
         {
+            await TestApp.ToMainThread();
             var list = (await OpenList(true, 2)).ViewModel;
 
             FormsAlerts.Answers.Enqueue("Cancel");
@@ -88,6 +91,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task AtTheFreeLimitAddingOffersTheSubscriptions()
         {
+            await TestApp.ToMainThread();
             var list = (await OpenList(true, 2)).ViewModel;
             Assert.Equal(2, AppSettings.MaxAccounts);
 
@@ -101,6 +105,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task ComplianceLinkOpensTheBrowser()
         {
+            await TestApp.ToMainThread();
             var list = (await OpenList(false, 0)).ViewModel;
             await list.ShowComplianceCommand.ExecuteAsync();
             var intent = AndroidDevice.Current.Intents.Last();

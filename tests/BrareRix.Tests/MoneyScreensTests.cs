@@ -24,6 +24,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task MenuEntriesOpenTheirScreensAsTheDetail()
         {
+            await TestApp.ToMainThread();
             await Start();
             var summary = TestApp.CurrentPage;
             await TestApp.Dashboard.ViewModel.GoToSummaryCommand.ExecuteAsync();
@@ -47,6 +48,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task SummaryShowsAccountsPeriodFiguresAndHighestDreamAndItsShortcutsOpenTheirScreens()
         {
+            await TestApp.ToMainThread();
             await Start();
             (await new DreamRepository().AddNewDream(new { Name = "Boat", Cost = 12000m, TargetDate = DateTime.UtcNow.AddYears(2).ToString("O"), Category = "Sea", Description = "", userId = AppSettings.GetUserInfo().UserName })).Succeeded();
             Open<DreamDashboardPage>(Menu.GoToDreamDashboardCommand);
@@ -73,6 +75,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task FinancialListsIncomesAndExpensesByCategoryAndHidesItsTutorial()
         {
+            await TestApp.ToMainThread();
             AppSettings.IsFirstVisitFinancialPage = true;
             await Start();
             var financial = Open<FinancialPage>(Menu.VisualizeMenus[0].ShowDetailCommand).ViewModel;
@@ -91,6 +94,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task SpendingShowsExpensesByCategoryWithTheirColoursAndTotal()
         {
+            await TestApp.ToMainThread();
             await Start();
             var spending = Open<ExpenseVisualisationPage>(Menu.GoToSpendingVisualisationCommand).ViewModel;
             TestApp.WaitUntil(() => spending.Expenses?.Count == 2);
@@ -102,6 +106,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task CashflowChartFollowsTheChosenCategoriesAndFrequency()
         {
+            await TestApp.ToMainThread();
             await Start();
             var page = Open<CashflowByCategoryPage>(Menu.GoToCashflowByCategoryCommand);
             var chart = page.FindByName<SfChart>("sfChart");
@@ -128,6 +133,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task TransactionDetailSearchesAndChangesACategoryThatIsStoredAndRefreshesTheList()
         {
+            await TestApp.ToMainThread();
             await Start();
             var spending = Open<ExpenseVisualisationPage>(Menu.GoToSpendingVisualisationCommand).ViewModel;
             TestApp.WaitUntil(() => spending.Expenses?.Count == 2);
@@ -152,6 +158,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task FinanceFilterTogglesAnAccountAndSavesThenTheSummaryReloads()
         {
+            await TestApp.ToMainThread();
             await Start();
             var summary = ((SummaryPage)TestApp.CurrentPage).ViewModel;
             var page = Open<FinanceFilterPage>(Menu.GoToFinancialFilterCommand);
@@ -160,7 +167,7 @@ namespace BrareRix.Tests
             var popup = Assert.IsType<AccountTogglePopupPage>(PopupNavigation.Instance.PopupStack.Last());
             TestApp.Find<Switch>(popup).Single(s => ((LinkedAccountItemViewModel)s.BindingContext).Id == 7002).IsToggled = false;
             var accounts = new YodleeRepository();
-            TestApp.WaitUntil(() => !accounts.GetAccounts().Result.Account.Single(a => a.Id == 7002).IsActive);
+            TestApp.WaitUntil(() => !Task.Run(accounts.GetAccounts).Result.Account.Single(a => a.Id == 7002).IsActive);
             await PopupNavigation.Instance.PopAsync();
 
             var payDay = DateTime.UtcNow.Date.AddDays(-3);
@@ -170,6 +177,7 @@ namespace BrareRix.Tests
             page.ViewModel.SaveCommand.Execute(null);
             TestApp.WaitUntil(() => TestApp.CurrentPage is SummaryPage && summary.SavingRecurrance == "per week");
             Assert.Equal("$ -120.5 $ 1K Total spent in 7 days", $"{summary.SavingAmountText} {summary.AvailableAmountText} {summary.TotalSpentText}");
+            Assert.Equal(new[] { "Groceries $120.5" }, summary.Expenses.Select(e => $"{e.Category} {e.ValueText}"));
 
             var saved = (await new UserPreferencesRespository().GetFinanceFilter()).Succeeded().Filter;
             Assert.Equal($"{payDay:yyyy-MM-dd} Weekly", $"{saved.LastCreditDate} {saved.Recurrance}");
@@ -180,6 +188,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task WithNoAccountsLinkedTheScreensShowTheirEmptyStateAndNoError()
         {
+            await TestApp.ToMainThread();
             await Start(linkAccounts: false);
             var summary = ((SummaryPage)TestApp.CurrentPage).ViewModel;
             TestApp.WaitUntil(() => summary.IsLoaded == 1);

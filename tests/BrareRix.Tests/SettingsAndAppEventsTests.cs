@@ -61,6 +61,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task SettingsShowTheUserAndStoreTheChosenLocale()
         {
+            await TestApp.ToMainThread();
             var (email, settings) = await OpenSettings();
             var page = (SettingsPage)TestApp.CurrentPage;
             Assert.Superset(new HashSet<string> { email, "Free", "2 accounts, 2 budgets", "1.0.0" }, TestApp.Find<Label>(page).Select(l => l.Text).ToHashSet());
@@ -72,6 +73,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task SettingsOpenTheLegalPagesAndTheSecuritySummaryWithoutContinue()
         {
+            await TestApp.ToMainThread();
             var settings = (await OpenSettings()).Settings;
             await settings.OpenTermsCommand.ExecuteAsync();
             await settings.OpenPrivacyCommand.ExecuteAsync();
@@ -85,6 +87,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task ChangePinNeedsTwoMatchingEntriesThenOnlyTheNewPinSignsIn()
         {
+            await TestApp.ToMainThread();
             await (await OpenSettings()).Settings.ChangePinCommand.ExecuteAsync();
             var change = Assert.IsType<ChangePinPage>(TestApp.CurrentPage);
             var entries = TestApp.Find<Entry>(change).ToList();
@@ -106,6 +109,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task DeleteAccountOnceConfirmedRemovesTheAccountAndThePin()
         {
+            await TestApp.ToMainThread();
             var (email, settings) = await OpenSettings();
             FormsAlerts.Answers.Enqueue("Close");
             await settings.DeleteAccountCommand.ExecuteAsync();
@@ -120,6 +124,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task SubscriptionsOfferTheStoresProductAndAnUnpaidPurchaseRecordsNothing()
         {
+            await TestApp.ToMainThread();
             await TestApp.StartAtDashboard();
             var product = await OpenSubscriptions();
             Assert.Equal(("reality_monthly", "Buy /month"), (product.ProductId, product.ActionLabel));
@@ -134,6 +139,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task CancellingAStoreSubscriptionOpensTheStoresSubscriptionsPage()
         {
+            await TestApp.ToMainThread();
             await TestApp.StartAtDashboard();
             await Buy();
             var product = await OpenSubscriptions();
@@ -146,6 +152,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task SyncSubscriptionStoresTheSubscriptionsAsTheServerHasThem()
         {
+            await TestApp.ToMainThread();
             await ApiServer.SignInNewUser();
             TestApp.Start();
             async Task<Subscription> Synced() { await AppManager.Instance.SyncSubscription(); return AppSettings.GetSubscriptions(true)?.Single(); }
@@ -162,6 +169,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task FeedbackShowsTheFormAddressInItsWebView()
         {
+            await TestApp.ToMainThread();
             await TestApp.StartAtDashboard();
             TestApp.Dashboard.ViewModel.FeedbackCommand.Execute();
             var feedback = Assert.IsType<FeedbackModalPage>(TestApp.CurrentPage);
@@ -171,6 +179,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task RateUsOpensTheStoreOnlyWhenChosen()
         {
+            await TestApp.ToMainThread();
             await TestApp.StartAtDashboard();
             FormsAlerts.Answers.Enqueue("May be later");
             await TestApp.Dashboard.ViewModel.RateUsCommand.ExecuteAsync();
@@ -184,6 +193,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task ANewerVersionOnTheServerOffersTheUpdateThroughTheStore()
         {
+            await TestApp.ToMainThread();
             var token = (await ApiServer.SignInNewUser()).Authentication.AccessToken;
             await Api(HttpMethod.Put, "/api/infrastructure/version/0", token, new { Version = "1.0.1" });
             try
@@ -206,6 +216,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task APushForADreamOrABudgetStoresItsIdAndMarksItNotified()
         {
+            await TestApp.ToMainThread();
             await TestApp.StartAtDashboard(linkAccounts: true);
             var date = DateTime.UtcNow.Date;
             await new DreamRepository().AddNewDream(new { Name = "Bike", Cost = 1200m, TargetDate = date.AddDays(90).ToString("O"), Category = "Sport", Description = "", userId = AppSettings.GetUserInfo().UserName });
@@ -219,13 +230,14 @@ namespace BrareRix.Tests
             Deliver("budget", budget, "80");
             Assert.Equal((dream, budget), (AppSettings.GetPushDreamId(), AppSettings.GetPushBudgetId()));
 
-            double Notified(string path, string list) => (double)Api(HttpMethod.Get, path, AppSettings.AccessToken).Result[list][0]["NotifiedPercentage"];
+            double Notified(string path, string list) => (double)Task.Run(() => Api(HttpMethod.Get, path, AppSettings.AccessToken)).Result[list][0]["NotifiedPercentage"];
             TestApp.WaitUntil(() => Notified("/api/dream/All/Ascending", "Dreams") == 50 && Notified("/api/budget", "Budgets") == 80);
         }
 
         [Fact]
         public async Task GoingOfflineAlertsOnceAndCallsShowTheNoInternetMessage()
         {
+            await TestApp.ToMainThread();
             await TestApp.StartAtDashboard();
             FormsAlerts.Clear();
             try
@@ -243,8 +255,9 @@ namespace BrareRix.Tests
         }
 
         [Fact]
-        public void TheBackgroundServiceRunsTheConnectivityTriggerEveryMinuteFromItsStart()
+        public async Task TheBackgroundServiceRunsTheConnectivityTriggerEveryMinuteFromItsStart()
         {
+            await TestApp.ToMainThread();
             TestApp.Start();
             var context = AndroidDevice.Current.ApplicationContext;
             Assert.IsType<RealityBackgroundService>(Assert.Single(AndroidDevice.Current.Services));

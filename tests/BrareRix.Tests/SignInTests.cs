@@ -26,6 +26,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task LoginStoresTokensAndAsksForANewPin()
         {
+            await TestApp.ToMainThread();
             var email = (await ApiServer.SignInNewUser()).Authentication.UserName;
             AppSettings.UserInfo = string.Empty;
             var login = StartAtLogin();
@@ -49,8 +50,9 @@ namespace BrareRix.Tests
         }
 
         [Fact]
-        public void RegisterCreatesTheUserAndSignsIn()
+        public async Task RegisterCreatesTheUserAndSignsIn()
         {
+            await TestApp.ToMainThread();
             var login = StartAtLogin();
             var email = $"new-{Guid.NewGuid():N}@example.com";
             login.ViewModel.Email = email;
@@ -64,6 +66,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task ForgotPasswordTellsTheUserAndReturnsToLogin()
         {
+            await TestApp.ToMainThread();
             var email = (await ApiServer.SignInNewUser()).Authentication.UserName;
             StartAtLogin().ViewModel.ForgetPasswordCommand.Execute();
             var forgot = Assert.IsType<ForgetPasswordPage>(TestApp.CurrentPage);
@@ -82,6 +85,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task SetPinNeedsTwoMatchingEntriesThenOpensTheDashboard()
         {
+            await TestApp.ToMainThread();
             var login = await ApiServer.SignInNewUser();
             AppSettings.YodleeAccount = login.Authentication.UserName;
             AppSettings.OnboardingDone = true;
@@ -104,6 +108,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task RightPinRefreshesTheTokenAndShowsTheDashboard()
         {
+            await TestApp.ToMainThread();
             await ApiServer.SignInNewUser();
             var oldToken = AppSettings.RefreshToken;
             await TestApp.StartAtDashboard();
@@ -116,6 +121,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task WrongPinsCountDownThenSendTheUserBackToLogin()
         {
+            await TestApp.ToMainThread();
             await TestApp.StartAtDashboard();
             TestApp.Start();
             FormsAlerts.Clear();
@@ -135,6 +141,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task ResumingAsksForThePinOnce()
         {
+            await TestApp.ToMainThread();
             await TestApp.StartAtDashboard();
             for (var resume = 0; resume < 2; resume++)
             {
@@ -148,6 +155,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task AnUnauthorisedCallGoesBackToThePin()
         {
+            await TestApp.ToMainThread();
             await TestApp.StartAtDashboard();
             AppSettings.AccessToken = "expired";
             var summary = (SummaryPage)TestApp.CurrentPage;
@@ -158,6 +166,7 @@ namespace BrareRix.Tests
         [Fact]
         public async Task LogoutClearsTheTokensAndShowsLogin()
         {
+            await TestApp.ToMainThread();
             await TestApp.StartAtDashboard();
             ((MenuPage)TestApp.Dashboard.Master).ViewModel.LogoutCommand.Execute();
 

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using BrareRix.Helper;
 using BrareRix.Pages;
 using BrareRix.ViewModels;
@@ -8,8 +9,9 @@ namespace BrareRix.Tests
     public class StartTests
     {
         [Fact]
-        public void FirstRunShowsOnboardingThenLoginOnceItIsDone()
+        public async Task FirstRunShowsOnboardingThenLoginOnceItIsDone()
         {
+            await TestApp.ToMainThread();
             AppSettings.OnboardingDone = false;
             AppSettings.AccessToken = string.Empty;
 

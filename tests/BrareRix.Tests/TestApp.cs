@@ -1,9 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
+using Android.OS;
 using BrareRix.Helper;
 using BrareRix.Pages;
 using MvvmCross.Droid.Platform;
@@ -16,9 +18,28 @@ namespace BrareRix.Tests
     /// <summary>
     /// Starts the app as the example host does: a new Android device stand-in launches
     /// SplashScreen, which runs Setup, CoreApp and MainActivity, against the test run's API server.
+    /// A test that drives the app first moves onto the device's main thread (ToMainThread), where
+    /// the host runs its commands.
     /// </summary>
     public static class TestApp
     {
+        /// <summary>Awaited, moves the test onto the main thread: what follows, and what each
+        /// later await resumes with, runs there.</summary>
+        public static MainThreadAwaiter ToMainThread() => default;
+
+        public readonly struct MainThreadAwaiter : INotifyCompletion
+        {
+            public bool IsCompleted => Looper.MainLooper.IsCurrentThread;
+
+            public MainThreadAwaiter GetAwaiter() => this;
+
+            public void OnCompleted(Action continuation) => Looper.MainLooper.Post(continuation);
+
+            public void GetResult()
+            {
+            }
+        }
+
         public static AndroidDevice Start()
         {
             ApiServer.EnsureStarted();
@@ -64,7 +85,8 @@ namespace BrareRix.Tests
         }
 
         /// <summary>
-        /// Waits for what the app does after a tap or a call to the API, failing after ten seconds.
+        /// Waits for what the app does after a tap or a call to the API, running the main thread's
+        /// work meanwhile, failing after ten seconds.
         /// </summary>
         public static void WaitUntil(Func<bool> condition)
         {
@@ -75,7 +97,10 @@ namespace BrareRix.Tests
                 {
                     throw new TimeoutException("The app did not get there; the page is " + CurrentPage?.GetType().Name);
                 }
-                Thread.Sleep(50);
+                if (!Looper.MainLooper.RunNext())
+                {
+                    Thread.Sleep(10);
+                }
             }
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for MvvmCross (not served here): navigation service (builds the view model via IoC, runs
-// Prepare/Initialize, hands the request to the registered presenter, returns close results).
+// Prepare/Initialize, hands the request to the registered presenter, returns close results), on
+// the main thread, as MvvmCross' view dispatcher does.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -8,6 +9,7 @@ using MvvmCross.Core.ViewModels;
 using MvvmCross.Core.Views;
 using MvvmCross.Forms.Views;
 using MvvmCross.Platform;
+using Xamarin.Forms;
 
 namespace MvvmCross.Core.Views
 {
@@ -63,7 +65,7 @@ namespace MvvmCross.Core.Navigation
         /// <summary>Closing a result view model this way gives its caller default(TResult).</summary>
         public virtual async Task<bool> Close(IMvxViewModel viewModel)
         {
-            var closed = await Presenter.Close(viewModel);
+            var closed = await OnMainThread(() => Presenter.Close(viewModel));
             (viewModel as MvxViewModel)?.OnClosed();
             return closed;
         }
@@ -78,11 +80,24 @@ namespace MvvmCross.Core.Navigation
             return closed;
         }
 
-        public virtual Task<bool> ChangePresentation(MvxPresentationHint hint) => Presenter.ChangePresentation(hint);
+        public virtual Task<bool> ChangePresentation(MvxPresentationHint hint) => OnMainThread(() => Presenter.ChangePresentation(hint));
+
+        /// <summary>Runs work on the main thread: at once when called there.</summary>
+        private static Task<T> OnMainThread<T>(Func<Task<T>> work) => Device.IsInvokeRequired ? Device.InvokeOnMainThreadAsync(work) : work();
 
         /// <summary>Prepare, Prepare(param), start Initialize, Show, then await Initialize (a failure is logged); Initialize's awaits go on after Show.</summary>
         internal async Task Navigate(Type viewModelType, IDictionary<string, string> parameterValues, IMvxBundle presentationBundle, Action<IMvxViewModel> prepare)
         {
+            if (Device.IsInvokeRequired)
+            {
+                await OnMainThread(async () =>
+                {
+                    await Navigate(viewModelType, parameterValues, presentationBundle, prepare);
+                    return true;
+                });
+                return;
+            }
+
             var request = new MvxViewModelInstanceRequest(viewModelType)
             {
                 ParameterValues = new MvxBundle(parameterValues).Data,
@@ -128,10 +143,9 @@ namespace MvvmCross.Core.Navigation
         }
 
         /// <summary>
-        /// On a device navigation runs on the UI thread, so what Initialize awaits goes on only
-        /// after the presenter has shown the view (and the page has met its view model). This holds
-        /// those continuations until Show is done, then hands them to the caller's context or the
-        /// thread pool.
+        /// Navigation runs on the main thread, so what Initialize awaits goes on only after the
+        /// presenter has shown the view (and the page has met its view model). This holds those
+        /// continuations until Show is done, then hands them to the main thread.
         /// </summary>
         private sealed class UntilShownContext : SynchronizationContext
         {
@@ -175,7 +189,7 @@ namespace MvvmCross.Core.Navigation
                 }
                 else
                 {
-                    ThreadPool.QueueUserWorkItem(_ => callback(state));
+                    Device.BeginInvokeOnMainThread(() => callback(state));
                 }
             }
         }
