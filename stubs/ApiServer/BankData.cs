@@ -51,6 +51,7 @@ public class BankProvider
 /// The file: { "categories": [{id, name}], "providers": [{id, name, accounts: [{id, name,
 /// displayName, number, type, container, currency, balance, isAsset, transactions: [{id, daysAgo
 /// or date "yyyy-MM-dd", label, amount (negative = debit), categoryId}]}]}] }. Comments allowed.
+/// A debt (isAsset false) has the amount owed as its balance.
 /// </summary>
 public class BankData
 {
@@ -152,7 +153,8 @@ public static class Finance
 
     /// <summary>
     /// One summary per currency of the active accounts, keyed by currency code; null when no
-    /// transaction falls in (from, to]. Expense and Income are always both present.
+    /// transaction falls in (from, to]. Expense and Income are always both present. The balance
+    /// is what the assets hold less what the debts owe.
     /// </summary>
     public static Dictionary<string, object> Summaries(User user, BankData bank, DateTime from, DateTime to)
     {
@@ -171,7 +173,7 @@ public static class Finance
             result[currency.Key] = new
             {
                 Currency = currency.Key,
-                CummulativeBalance = Math.Round(currency.Sum(a => a.Balance), 2),
+                CummulativeBalance = Math.Round(currency.Sum(a => a.IsAsset ? a.Balance : -a.Balance), 2),
                 SavingPotential = Math.Round(income.Sum(g => g.TotalValue) - expense.Sum(g => g.TotalValue), 2),
                 Transactions = new Dictionary<string, object> { ["Expense"] = expense, ["Income"] = income }
             };

@@ -15,6 +15,7 @@ using Syncfusion.SfAutoComplete.XForms;
 using Syncfusion.SfChart.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using Application = Xamarin.Forms.Application;
 using Xunit;
 
 namespace BrareRix.Tests
@@ -43,6 +44,9 @@ namespace BrareRix.Tests
                 command.Execute(null);
                 TestApp.WaitUntil(() => page.IsInstanceOfType(TestApp.CurrentPage) && ((NavigationPage)TestApp.Dashboard.Detail).CurrentPage == TestApp.CurrentPage);
             }
+
+            Application.Current.MainPage.SendBackButtonPressed();
+            TestApp.WaitUntil(() => TestApp.CurrentPage is AvailableSubscriptionsPage);
         }
 
         [Fact]
@@ -89,6 +93,19 @@ namespace BrareRix.Tests
 
             var detail = Open<TransactionDetailPage>(financial.Financials[3].ShowDetailCommand).ViewModel;
             Assert.Equal("Groceries Transactions (2) $200", $"{detail.Category} {detail.TransactionCountText} {detail.TotalAmountText}");
+        }
+
+        [Fact]
+        public async Task SavingPotentialHeadingFollowsTheFrequencyChosenInTheFilter()
+        {
+            await TestApp.ToMainThread();
+            await Start();
+            var financial = Open<FinancialPage>(Menu.VisualizeMenus[0].ShowDetailCommand).ViewModel;
+            Assert.Equal("Monthly saving potential", financial.TitleText);
+            var filter = Open<FinanceFilterPage>(financial.ChangeFinanceFilterCommand);
+            TestApp.Find<Picker>(filter).Single().SelectedItem = "Weekly";
+            filter.ViewModel.SaveCommand.Execute(null);
+            TestApp.WaitUntil(() => TestApp.CurrentPage is FinancialPage && financial.TitleText == "Weekly saving potential");
         }
 
         [Fact]

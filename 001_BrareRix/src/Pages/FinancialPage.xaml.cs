@@ -11,5 +11,11 @@ namespace BrareRix.Pages
         {
             InitializeComponent();
         }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            ViewModel.RefreshTimePeriod();
+        }
     }
 }

@@ -74,7 +74,9 @@ namespace MvvmCross.Forms.Presenter.Core
             return modal != null || page != null;
         }
 
-        /// <summary>Shows the request's view model; with clearStack, modals go and a content page becomes MainPage.</summary>
+        /// <summary>Shows the request's view model; with clearStack, modals go and a content page becomes MainPage.
+        /// A Detail page is pushed onto the Detail's NavigationPage, or becomes a new Detail when there
+        /// is none or with clearStack.</summary>
         protected virtual async Task ShowPage(MvxViewModelRequest request, bool clearStack)
         {
             var page = CreatePage(request.ViewModelType);
@@ -111,6 +113,11 @@ namespace MvvmCross.Forms.Presenter.Core
                 {
                     page.Title = string.IsNullOrEmpty(page.Title) ? "Menu" : page.Title;
                     host.Master = page;
+                }
+                else if (!clearStack && host.Detail is NavigationPage detail)
+                {
+                    await detail.PushAsync(page, attribute.Animated);
+                    old = null;
                 }
                 else
                 {
