@@ -32,11 +32,8 @@ namespace AndroidHost
 {
     public static class Program
     {
-        private static int mRequestsInFlight;
-
         public static void Main()
         {
-            System.Diagnostics.DiagnosticListener.AllListeners.Subscribe(new HttpRequests());
             var device = new AndroidDevice();
             device.LaunchMain(typeof(BrareRix.Droid.Setup).Assembly);
             Settle();
@@ -138,11 +135,6 @@ namespace AndroidHost
             {
                 Thread.Sleep(300);
                 Looper.MainLooper.WaitUntilIdle();
-                if (Volatile.Read(ref mRequestsInFlight) > 0)
-                {
-                    continue;
-                }
-
                 var loading = false;
                 Looper.MainLooper.Send(() =>
                 {
@@ -212,37 +204,5 @@ namespace AndroidHost
 
         private static IEnumerable<View> Views(Element element) =>
             element.LogicalChildren.SelectMany(child => child is View view && view.IsVisible ? new[] { view }.Concat(Views(view)) : child is View ? Enumerable.Empty<View>() : Views(child));
-
-        /// <summary>Counts the HTTP requests in flight from the runtime's HTTP diagnostics.</summary>
-        private sealed class HttpRequests : IObserver<System.Diagnostics.DiagnosticListener>, IObserver<KeyValuePair<string, object>>
-        {
-            public void OnNext(System.Diagnostics.DiagnosticListener listener)
-            {
-                if (listener.Name == "HttpHandlerDiagnosticListener")
-                {
-                    listener.Subscribe(this);
-                }
-            }
-
-            public void OnNext(KeyValuePair<string, object> diagnostic)
-            {
-                if (diagnostic.Key == "System.Net.Http.Request")
-                {
-                    Interlocked.Increment(ref mRequestsInFlight);
-                }
-                else if (diagnostic.Key == "System.Net.Http.Response")
-                {
-                    Interlocked.Decrement(ref mRequestsInFlight);
-                }
-            }
-
-            public void OnCompleted()
-            {
-            }
-
-            public void OnError(Exception error)
-            {
-            }
-        }
     }
 }

@@ -13,6 +13,7 @@ using System.Xml.Linq;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
+using Flurl.Http;
 
 namespace Android.App
 {
@@ -29,7 +30,8 @@ namespace Android.App
         private int mStartId;
 
         /// <summary>Reads package, versionName and versionCode from the manifest; null means the
-        /// AndroidManifest.xml next to the running program. The device becomes Application.Context.</summary>
+        /// AndroidManifest.xml next to the running program. The device becomes Application.Context,
+        /// and its HTTP handler (AndroidClientHandler) the app's.</summary>
         public AndroidDevice(string manifestPath = null)
         {
             XNamespace android = "http://schemas.android.com/apk/res/android";
@@ -43,6 +45,7 @@ namespace Android.App
             mContext.Application.AttachBaseContext(mContext);
             Application.Context = mContext.Application;
             Current = this;
+            FlurlHttp.Configure(settings => settings.HttpClientFactory = new Xamarin.Android.Net.AndroidHttpClientFactory());
         }
 
         /// <summary>The device made last.</summary>

@@ -1,8 +1,11 @@
 // Stand-in for Android's main Looper (not served here), a plain stand-in: one main (UI) thread
 // that runs the work posted to it in order. Its SynchronizationContext is current there, so an
 // await begun on the main thread resumes on it. Work that throws is printed and the loop goes on.
+// As on a phone, whose network is far slower than a callback, an HTTP response is handed on only
+// once the main thread has finished the work it was doing when the response came.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 
@@ -14,11 +17,13 @@ namespace Android.OS
         private readonly Queue<Action> mQueue = new Queue<Action>();
         private readonly Thread mThread;
         private bool mBusy;
+        private int mRequestsInFlight;
 
         private Looper()
         {
             mThread = new Thread(Loop) { IsBackground = true, Name = "main" };
             mThread.Start();
+            DiagnosticListener.AllListeners.Subscribe(new HttpRequests(this));
         }
 
         public static Looper MainLooper { get; } = new Looper();
@@ -88,8 +93,8 @@ namespace Android.OS
             return true;
         }
 
-        /// <summary>Returns once the main thread has nothing posted or running; on the main thread
-        /// itself, runs what is posted meanwhile.</summary>
+        /// <summary>Returns once the main thread has nothing posted or running and no HTTP request is
+        /// in flight; on the main thread itself, runs what is posted meanwhile.</summary>
         public void WaitUntilIdle()
         {
             while (RunNext())
@@ -98,7 +103,7 @@ namespace Android.OS
 
             lock (mGate)
             {
-                while (!IsCurrentThread && (mBusy || mQueue.Count > 0))
+                while (!IsCurrentThread && (mBusy || mQueue.Count > 0 || mRequestsInFlight > 0))
                 {
                     Monitor.Wait(mGate);
                 }
@@ -137,6 +142,60 @@ namespace Android.OS
             catch (Exception exception)
             {
                 Console.Error.WriteLine("[Android] Uncaught exception on the main thread: " + exception);
+            }
+        }
+
+        private void CountRequest(int change)
+        {
+            lock (mGate)
+            {
+                mRequestsInFlight += change;
+                Monitor.PulseAll(mGate);
+            }
+        }
+
+        /// <summary>Follows HTTP requests through the runtime's HTTP diagnostics, and holds each
+        /// response on its thread until the main thread has finished its current work.</summary>
+        private sealed class HttpRequests : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            private readonly Looper mLooper;
+
+            public HttpRequests(Looper looper)
+            {
+                mLooper = looper;
+            }
+
+            public void OnNext(DiagnosticListener listener)
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener")
+                {
+                    listener.Subscribe(this);
+                }
+            }
+
+            public void OnNext(KeyValuePair<string, object> diagnostic)
+            {
+                if (diagnostic.Key == "System.Net.Http.Request")
+                {
+                    mLooper.CountRequest(1);
+                }
+                else if (diagnostic.Key == "System.Net.Http.Response")
+                {
+                    if (!mLooper.IsCurrentThread)
+                    {
+                        mLooper.Send(() => { });
+                    }
+
+                    mLooper.CountRequest(-1);
+                }
+            }
+
+            public void OnCompleted()
+            {
+            }
+
+            public void OnError(Exception error)
+            {
             }
         }
 

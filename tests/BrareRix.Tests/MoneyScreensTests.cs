@@ -184,7 +184,7 @@ namespace BrareRix.Tests
             var popup = Assert.IsType<AccountTogglePopupPage>(PopupNavigation.Instance.PopupStack.Last());
             TestApp.Find<Switch>(popup).Single(s => ((LinkedAccountItemViewModel)s.BindingContext).Id == 7002).IsToggled = false;
             var accounts = new YodleeRepository();
-            TestApp.WaitUntil(() => !Task.Run(accounts.GetAccounts).Result.Account.Single(a => a.Id == 7002).IsActive);
+            await TestApp.WaitUntil(async () => !(await accounts.GetAccounts()).Account.Single(a => a.Id == 7002).IsActive);
             await PopupNavigation.Instance.PopAsync();
 
             var payDay = DateTime.UtcNow.Date.AddDays(-3);

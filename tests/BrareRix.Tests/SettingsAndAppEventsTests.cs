@@ -230,8 +230,8 @@ namespace BrareRix.Tests
             Deliver("budget", budget, "80");
             Assert.Equal((dream, budget), (AppSettings.GetPushDreamId(), AppSettings.GetPushBudgetId()));
 
-            double Notified(string path, string list) => (double)Task.Run(() => Api(HttpMethod.Get, path, AppSettings.AccessToken)).Result[list][0]["NotifiedPercentage"];
-            TestApp.WaitUntil(() => Notified("/api/dream/All/Ascending", "Dreams") == 50 && Notified("/api/budget", "Budgets") == 80);
+            async Task<double> Notified(string path, string list) => (double)(await Api(HttpMethod.Get, path, AppSettings.AccessToken))[list][0]["NotifiedPercentage"];
+            await TestApp.WaitUntil(async () => await Notified("/api/dream/All/Ascending", "Dreams") == 50 && await Notified("/api/budget", "Budgets") == 80);
         }
 
         [Fact]

@@ -104,6 +104,23 @@ namespace BrareRix.Tests
             }
         }
 
+        /// <summary>
+        /// Waits for a condition that asks the API server, yielding the main thread between asks,
+        /// failing after ten seconds.
+        /// </summary>
+        public static async Task WaitUntil(Func<Task<bool>> condition)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!await condition())
+            {
+                if (clock.Elapsed > TimeSpan.FromSeconds(10))
+                {
+                    throw new TimeoutException("The server did not get there; the page is " + CurrentPage?.GetType().Name);
+                }
+                await Task.Delay(50);
+            }
+        }
+
         public static DashBoardPage Dashboard => (DashBoardPage)((NavigationPage)Application.Current.MainPage).RootPage;
 
         public static string LastAlert => Xamarin.Forms.Platform.Android.FormsAlerts.Shown.Last().Message;
