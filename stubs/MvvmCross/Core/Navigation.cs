@@ -152,6 +152,7 @@ namespace MvvmCross.Core.Navigation
             private readonly SynchronizationContext mNext;
             private List<(SendOrPostCallback Callback, object State)> mHeld = new List<(SendOrPostCallback, object)>();
 
+            /// <summary>next is the main thread's context, current where navigation runs.</summary>
             public UntilShownContext(SynchronizationContext next)
             {
                 mNext = next;
@@ -167,7 +168,7 @@ namespace MvvmCross.Core.Navigation
                         return;
                     }
                 }
-                Forward(callback, state);
+                mNext.Post(callback, state);
             }
 
             public void Release()
@@ -178,19 +179,7 @@ namespace MvvmCross.Core.Navigation
                     held = mHeld;
                     mHeld = null;
                 }
-                held.ForEach(h => Forward(h.Callback, h.State));
-            }
-
-            private void Forward(SendOrPostCallback callback, object state)
-            {
-                if (mNext != null)
-                {
-                    mNext.Post(callback, state);
-                }
-                else
-                {
-                    Device.BeginInvokeOnMainThread(() => callback(state));
-                }
+                held.ForEach(h => mNext.Post(h.Callback, h.State));
             }
         }
 
