@@ -112,11 +112,11 @@ public record TxView(BankTransaction Tx, BankAccount Account, long CategoryId, b
 
 public static class Finance
 {
-    /// <summary>The client's Extensions.GetDays: a fortnight is 15 days there.</summary>
+    /// <summary>The client's Extensions.GetDays.</summary>
     public static int Days(Recurrence r) => r switch
     {
         Recurrence.Weekly => 7,
-        Recurrence.Fortnightly => 15,
+        Recurrence.Fortnightly => 14,
         Recurrence.Quarterly => 90,
         _ => 30
     };

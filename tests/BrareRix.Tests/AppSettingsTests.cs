@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using BrareRix.Helper;
 using BrareRix.Models;
+using Plugin.Settings;
 using Xunit;
 
 namespace BrareRix.Tests
@@ -21,6 +22,13 @@ namespace BrareRix.Tests
             Assert.True(AppSettings.LoginPin("ann@example.com", "4321"));
             Assert.False(AppSettings.LoginPin("ann@example.com", "1234"));
             Assert.True(AppSettings.LoginPin("bob@example.com", "9999"));
+
+            // A PIN set after the only one was cleared (an account deleted) is kept.
+            CrossSettings.Current.AddOrUpdateValue("Pin", string.Empty);
+            AppSettings.SavePin("carl@example.com", "5555");
+            AppSettings.ClearPin("carl@example.com");
+            AppSettings.SavePin("carl@example.com", "6666");
+            Assert.True(AppSettings.LoginPin("carl@example.com", "6666"));
             foreach (var file in Directory.GetFiles(Environment.GetEnvironmentVariable("BRARERIX_SETTINGS_DIR")))
             {
                 Assert.DoesNotContain("ann@example.com", File.ReadAllText(file));

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using BrareRix.CommandResults.Yodlee;
+using BrareRix.Commands;
 using BrareRix.Pages;
 using BrareRix.Repositories;
 using BrareRix.ViewModels;
@@ -98,6 +100,17 @@ namespace BrareRix.Tests
 
             configure = await Next(await Open(0));
             Assert.Equal("All categories selected", configure.ViewModel.TotalSelectedCategories);
+        }
+
+        [Fact]
+        public async Task EditChecksOnlyTheLinkedAccountsThatTheBudgetHolds()
+        {
+            await TestApp.ToMainThread();
+            await SignInWith(("Food", 400, 2, "[1]"));
+            (await new YodleeRepository().UnlinkAccount(new YodleeUnlinkAccountCommandV2 { Account = new YodleeAccountViewModel { Id = 7001 } })).Succeeded();
+            await (await Open(0)).ViewModel.GoToConfigureOptionsCommand.ExecuteAsync();
+            var configure = At<ConfigureBudgetPage>(p => !p.ViewModel.IsLoading && p.ViewModel.Accounts.Count == 1);
+            Assert.False(configure.ViewModel.Accounts.Single().IsActive);
         }
 
         [Fact]

@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using BrareRix.Behavior;
 using BrareRix.Helper;
 using BrareRix.Pages;
 using BrareRix.Repositories;
 using BrareRix.ViewModels;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -52,7 +54,10 @@ namespace BrareRix.Tests
             Assert.Same(add, TestApp.CurrentPage);
 
             TestApp.Find<Entry>(add).ElementAt(0).Text = "Trip";
-            TestApp.Find<Entry>(add).ElementAt(1).Text = "1200";
+            var cost = TestApp.Find<Entry>(add).ElementAt(1);
+            cost.Text = "200000000";
+            Assert.True(cost.Text == "100000000" && cost.Behaviors.OfType<RangeNumberValidatorBehavior>().Single().IsValid);
+            cost.Text = "1,200";
             var target = DateTime.Now.Date.AddDays(100);
             add.FindByName<DatePicker>("datePicker").Date = target;
             var picker = add.FindByName<Picker>("picker");
@@ -75,6 +80,12 @@ namespace BrareRix.Tests
             var edit = OpenDream(await OpenDreams(false, ("Car", 1000m)), 0);
             TestApp.WaitUntil(() => edit.ViewModel.Category == "Transport");
             Assert.Equal(("Car", 1000m), (edit.ViewModel.Title, decimal.Parse(edit.ViewModel.CostText)));
+            TestApp.Find<Entry>(edit).ElementAt(1).Text = "9x";
+            TestApp.Find<Entry>(edit).ElementAt(1).Text = "9000";
+            await edit.ViewModel.BackCommand.ExecuteAsync();
+            Assert.Equal("$1K", WaitForDreams().CurrentDreams[0].CostText);
+            edit = OpenDream(WaitForDreams(), 0);
+            TestApp.WaitUntil(() => edit.ViewModel.Category == "Transport");
 
             TestApp.Find<Entry>(edit).ElementAt(0).Text = "Van";
             TestApp.Find<Entry>(edit).ElementAt(1).Text = "2500";
@@ -132,6 +143,19 @@ namespace BrareRix.Tests
 
             TestApp.WaitUntil(() => dreams.CurrentDreams.FirstOrDefault()?.Title == "House");
             Assert.Equal(new[] { ("House", 1), ("Car", 2) }, (await StoredDreams()).Select(d => (d.Title, d.Priority)));
+
+            bool? moved = null;
+            Connectivity.SetNetworkAccess(NetworkAccess.None);
+            try
+            {
+                await dreams.UpdatePriority(1, 0, ok => moved = ok);
+            }
+            finally
+            {
+                Connectivity.SetNetworkAccess(NetworkAccess.Internet);
+            }
+            Assert.True(moved == false && !dreams.IsLoading);
+            Assert.Equal(AppConstants.NoInternetMessage, TestApp.LastAlert);
         }
 
         [Fact]

@@ -10,6 +10,7 @@ using BrareRix.Repositories;
 using BrareRix.ViewModels;
 using BrareRix.ViewModels.Data;
 using BrareRix.ViewModels.Data.Items;
+using MvvmCross.Core.ViewModels;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.SfAutoComplete.XForms;
 using Syncfusion.SfChart.XForms;
@@ -160,6 +161,12 @@ namespace BrareRix.Tests
             TestApp.Find<Entry>(page).Single().Text = "bu";
             var bus = Assert.Single(detail.Transactions);
 
+            var leftWithBack = ((IMvxAsyncCommand)bus.ChangeTransactionCategoryCommand).ExecuteAsync();
+            TestApp.WaitUntil(() => TestApp.CurrentPage is ChangeTransactionCategoryPage);
+            await TestApp.CurrentPage.Navigation.PopAsync();
+            await leftWithBack;
+            Assert.Same(page, TestApp.CurrentPage);
+
             var change = Open<ChangeTransactionCategoryPage>(bus.ChangeTransactionCategoryCommand);
             TestApp.WaitUntil(() => change.ViewModel.CurrentTransactionCategory == "Transport");
             change.FindByName<Picker>("picker").SelectedItem = "Groceries";
@@ -186,9 +193,11 @@ namespace BrareRix.Tests
             var accounts = new YodleeRepository();
             await TestApp.WaitUntil(async () => !(await accounts.GetAccounts()).Account.Single(a => a.Id == 7002).IsActive);
             await PopupNavigation.Instance.PopAsync();
+            var payDayPicker = page.FindByName<DatePicker>("lastCreditDatePicker");
+            TestApp.WaitUntil(() => !page.ViewModel.IsLoading && page.ViewModel.PotentialSummary == HelperClasses.GetPotentialSummary(payDayPicker.Date, (IncomeRecurrance)Enum.Parse(typeof(IncomeRecurrance), page.ViewModel.Frequency)));
 
             var payDay = DateTime.UtcNow.Date.AddDays(-3);
-            page.FindByName<DatePicker>("lastCreditDatePicker").Date = payDay;
+            payDayPicker.Date = payDay;
             TestApp.Find<Picker>(page).Single().SelectedItem = "Weekly";
             Assert.Equal($"Potential per week, from {Day(payDay.AddDays(-7))} to {Day(payDay)}", page.ViewModel.PotentialSummary);
             page.ViewModel.SaveCommand.Execute(null);

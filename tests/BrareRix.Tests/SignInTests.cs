@@ -99,6 +99,7 @@ namespace BrareRix.Tests
             Assert.Equal("Pin do not match", TestApp.LastAlert);
             Assert.False(AppSettings.PinExists(login.Authentication.UserName));
 
+            setPin.ViewModel.ConfirmPin = null;
             setPin.ViewModel.ConfirmPin = "1234";
             await setPin.ViewModel.SaveCommand.ExecuteAsync();
             TestApp.WaitUntil(() => TestApp.CurrentPage is SummaryPage);

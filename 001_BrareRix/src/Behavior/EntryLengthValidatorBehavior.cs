@@ -43,7 +43,7 @@ namespace BrareRix.Behavior
         private void OnEntryTextChanged(object sender, TextChangedEventArgs e)
         {
             var entry = ((Entry)sender);
-            if (entry.Text.Length > this.MaxLength)
+            if (entry.Text?.Length > this.MaxLength)
             {
                 // Only one character is dropped per event. Setting Text below raises TextChanged
                 // again, so text over the limit by several characters is trimmed one step at a

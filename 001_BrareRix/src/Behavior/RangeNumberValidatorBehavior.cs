@@ -104,11 +104,14 @@ namespace BrareRix.Behavior
             // Over-range input is replaced by Max. Setting Text raises TextChanged again, which
             // validates the new value.
             if (current > Max)
+            {
                 ((Entry)sender).Text = Max.ToString();
+                return;
+            }
 
             // Both bounds are inclusive, for example Min 1 and Max 10 accept 1 and 10. When Min is
-            // null the entry is never reported valid.
-            if (current <= Max && Min != null && current >= Min)
+            // null only Max bounds the value.
+            if (current <= Max && (Min == null || current >= Min))
             {
                 IsValid = true;
                 return;

@@ -630,6 +630,10 @@ namespace BrareRix.Helper
                                 pinInformation.Add(new KeyValuePair<string, string>(Encryption.EncryptAes(email), Encryption.EncryptAes(pin)));
                             }
                         }
+                        else
+                        {
+                            pinInformation.Add(new KeyValuePair<string, string>(Encryption.EncryptAes(email), Encryption.EncryptAes(pin)));
+                        }
                     }
                     else
                     {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Microsoft.AppCenter.Crashes;
@@ -19,7 +20,7 @@ namespace BrareRix.Helper
                 case IncomeRecurrance.Weekly:
                     return 7;
                 case IncomeRecurrance.Fortnightly:
-                    return 15;
+                    return 14;
                 case IncomeRecurrance.Monthly:
                     return 30;
                 case IncomeRecurrance.Quarterly:
@@ -71,7 +72,7 @@ namespace BrareRix.Helper
             var part1 = versionFromFile.Substring(0, versionFromFile.LastIndexOf('.'));
             var part2 = versionFromFile.Substring(versionFromFile.LastIndexOf('.') + 1);
 
-            return new KeyValuePair<double, int>(double.Parse(part1), int.Parse(part2));
+            return new KeyValuePair<double, int>(double.Parse(part1, CultureInfo.InvariantCulture), int.Parse(part2));
         }
 
         public static string GetHexString(this Color color)
@@ -96,7 +97,7 @@ namespace BrareRix.Helper
             {
                 sb.Append("\n");
                 sb.Append(errors[i]);
-                if (i < errors.Count) { sb.Append("\n"); }
+                if (i < errors.Count - 1) { sb.Append("\n"); }
             }
             return sb.ToString();
         }
@@ -150,7 +151,7 @@ namespace BrareRix.Helper
             for (int i = 0; i < lst.Count; i++)
             {
                 sb.Append(lst[i]);
-                if (i < lst.Count) { sb.Append("\n"); }
+                if (i < lst.Count - 1) { sb.Append("\n"); }
             }
             return sb.ToString();
         }
@@ -285,7 +286,7 @@ namespace BrareRix.Helper
                 case IncomeRecurrance.Weekly:
                     return 7;
                 case IncomeRecurrance.Fortnightly:
-                    return 15;
+                    return 14;
                 case IncomeRecurrance.Monthly:
                     return 30;
                 case IncomeRecurrance.Quarterly:

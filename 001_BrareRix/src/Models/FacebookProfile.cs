@@ -74,6 +74,7 @@ namespace BrareRix.Models
         /// Gets or sets a value indicating whether this instance is verified.
         /// </summary>
         /// <value><c>true</c> if this instance is verified; otherwise, <c>false</c>.</value>
+        [JsonProperty("verified")]
         public bool IsVerified { get; set; }
 
         /// <summary>
@@ -110,6 +111,7 @@ namespace BrareRix.Models
         /// Gets or sets a value indicating whether this instance is silhouette.
         /// </summary>
         /// <value><c>true</c> if this instance is silhouette; otherwise, <c>false</c>.</value>
+        [JsonProperty("is_silhouette")]
         public bool IsSilhouette { get; set; }
 
         /// <summary>
@@ -134,6 +136,7 @@ namespace BrareRix.Models
         /// Gets or sets the offset y.
         /// </summary>
         /// <value>The offset y.</value>
+        [JsonProperty("offset_y")]
         public int OffsetY { get; set; }
 
         /// <summary>

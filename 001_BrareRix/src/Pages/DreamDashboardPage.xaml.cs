@@ -26,16 +26,7 @@ namespace BrareRix.Pages
                 return;
             }
 
-            try
-            {
-                await ViewModel.UpdatePriority(index, index - 1, null);
-            }
-            catch (System.Exception)
-            {
-                // UpdatePriority has no catch of its own, and this handler is async void.
-                ViewModel.HideLoading();
-                await DisplayAlert("", "Could not change the priority at the moment", "Close");
-            }
+            await ViewModel.UpdatePriority(index, index - 1, null);
         }
     }
 }

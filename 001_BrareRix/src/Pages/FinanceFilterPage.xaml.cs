@@ -25,14 +25,28 @@ namespace BrareRix.Pages
             base.OnViewModelSet();
             ViewModel.View = this;
 
-            // LastCreditDate is a date string; the picker is filled and read here, so the date
-            // goes back as yyyy-MM-dd whatever the device culture.
+            ShowLastCreditDate();
+            lastCreditDatePicker.DateSelected += LastCreditDatePicker_DateSelected;
+            // A toggled account can bring the server's suggested pay day.
+            ViewModel.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(ViewModel.LastCreditDate))
+                {
+                    Device.BeginInvokeOnMainThread(ShowLastCreditDate);
+                }
+            };
+        }
+
+        /// <summary>
+        /// LastCreditDate is a date string; the picker is filled and read here, so the date goes
+        /// back as yyyy-MM-dd whatever the device culture.
+        /// </summary>
+        private void ShowLastCreditDate()
+        {
             if (DateTime.TryParse(ViewModel.LastCreditDate, out var lastCreditDate))
             {
                 lastCreditDatePicker.Date = lastCreditDate;
             }
-
-            lastCreditDatePicker.DateSelected += LastCreditDatePicker_DateSelected;
         }
 
         private void LastCreditDatePicker_DateSelected(object sender, DateChangedEventArgs e)

@@ -85,11 +85,11 @@ namespace BrareRix.ViewModels
             set
             {
                 SetProperty(ref mCostText, value);
-                // Only digits and a decimal point are accepted, with '.' as the separator whatever
-                // the device culture. "1250.50" gives 1250.50, while "1,250" or "-5" throws here
-                // in the setter. Cost is updated only through this setter and is read when the
+                // The text is read in the device culture, so "1,250" gives 1250 where ',' groups
+                // thousands and 12.5 where it is the decimal separator. Empty or unreadable text
+                // gives zero. Cost is updated only through this setter and is read when the
                 // suggestion is recalculated.
-                Cost = string.IsNullOrEmpty(mCostText) ? decimal.Zero : decimal.Parse(mCostText, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
+                decimal.TryParse(mCostText, NumberStyles.Number, CultureInfo.CurrentCulture, out Cost);
             }
         }
 

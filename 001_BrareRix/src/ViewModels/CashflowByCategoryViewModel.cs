@@ -280,6 +280,10 @@ namespace BrareRix.ViewModels
 								IsActive = false
 							}));
 					}
+					else
+					{
+						throw new Exception(categoryRes.Errors.ReturnAsString());
+					}
 				}
 
 				// Enum.Parse here is case-sensitive, unlike the parse in ReloadChartByCategory;
@@ -323,9 +327,9 @@ namespace BrareRix.ViewModels
 						var expenses =
 							transaction.Value.Transactions.FirstOrDefault(t => t.Key.Equals(TransactionType.Expense)).Value;
 
-						// Assumes every transaction group has an Expense entry; a missing key
-						// yields a null list here.
-						if (expenses.Count > 0)
+						// A group with no Expense entry, such as income only, yields a null list
+						// and is skipped.
+						if (expenses?.Count > 0)
 						{
 							var currency = PlatformService.GetCurrencySymbol(trans.Currency);
 

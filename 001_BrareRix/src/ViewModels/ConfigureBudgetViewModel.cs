@@ -416,9 +416,8 @@ namespace BrareRix.ViewModels
 
                         if (BudgetVm.Action == ModelAction.Edit)
                         {
-                            // This only compares counts. If the saved budget holds as many
-                            // accounts as are linked now, every linked account is checked even if
-                            // the ids differ.
+                            // When the saved budget holds as many accounts as are linked now, each
+                            // linked account is still checked only if the budget holds its id.
                             if (BudgetVm.ListAccount.Count == yodleeAccountResult.Account.Count)
                             {
                                 accounts = yodleeAccountResult.Account.Select(r => new LinkedAccountItemViewModel
@@ -435,7 +434,7 @@ namespace BrareRix.ViewModels
                                     IsAsset = r.IsAsset,
                                     AccountName = r.AccountName,
                                     ProviderName = r.ProviderName,
-                                    IsActive = true,
+                                    IsActive = BudgetVm.ListAccount.Contains(r.Id),
                                     ParentViewModel = this
                                 }).ToList();
                             }

@@ -498,7 +498,7 @@ namespace BrareRix.ViewModels
 
 				// Both versions are split into a Key/Value pair. CompareTo returning 1 means the
 				// store part is greater. Key is checked first, and Value is checked only when the
-				// store Key is not greater.
+				// Keys are equal.
 				var storeVersion = (await AppManager.Instance.GetLatestAppVersion()).SplitVersionNumber();
 				var currentVersion = AppConstants.AppVersion.SplitVersionNumber();
 
@@ -512,7 +512,7 @@ namespace BrareRix.ViewModels
 						PlatformService.GotoStore();
 					}
 				}
-				else if (storeVersion.Value.CompareTo(currentVersion.Value) == 1)
+				else if (storeVersion.Key.CompareTo(currentVersion.Key) == 0 && storeVersion.Value.CompareTo(currentVersion.Value) == 1)
 				{
 
 					var response = await DisplayAlert("Update for an improved experience",

@@ -376,19 +376,33 @@ namespace BrareRix.ViewModels
 
             ShowLoading();
 
-            var response = await DreamRepository.ChangeDreamPriority(new ChangeDreamPriorityCommand
+            var isSuccess = false;
+            try
             {
-                Dream = new DreamPriorityModel
+                var response = await DreamRepository.ChangeDreamPriority(new ChangeDreamPriorityCommand
                 {
-                    Id = oldItem.Id,
-                    NewPriority = newItem.Priority,
-                    OldPriority = oldItem.Priority
-                }
-            });
+                    Dream = new DreamPriorityModel
+                    {
+                        Id = oldItem.Id,
+                        NewPriority = newItem.Priority,
+                        OldPriority = oldItem.Priority
+                    }
+                });
+                isSuccess = response.IsSuccess;
+            }
+            catch (NoInternetException ex)
+            {
+                await DisplayAlert("", ex.Message, "Close");
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+                await DisplayAlert("", "Could not process your request at the moment", "Close");
+            }
 
             HideLoading();
 
-            if (response.IsSuccess)
+            if (isSuccess)
             {
                 // LoadData is not awaited. UpdateRealCost therefore runs on the collection still
                 // in place, and the reload replaces that collection later.
@@ -397,8 +411,8 @@ namespace BrareRix.ViewModels
             }
 
             // The callback receives the request result, so the view can undo the drag when the
-            // request fails.
-            callBack?.Invoke(response.IsSuccess);
+            // request fails or cannot be sent.
+            callBack?.Invoke(isSuccess);
         }
 
         private void UpdateRealCost()

@@ -7,6 +7,7 @@ using BrareRix.Repositories;
 using BrareRix.Services;
 using BrareRix.ViewModels.Base;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -48,9 +49,7 @@ namespace BrareRix.ViewModels
             base.Prepare();
         }
         /// <summary>
-        /// Copies the goal into the editable fields. CostText has to be set after DreamItem,
-        /// because its setter writes the parsed cost back into DreamItem and would throw on a null
-        /// item.
+        /// Copies the goal into the editable fields.
         /// </summary>
         public override void Prepare(DreamItemViewModel parameter)
         {
@@ -95,15 +94,10 @@ namespace BrareRix.ViewModels
             set
             {
                 SetProperty(ref mCostText, value);
-                // An empty or null text parses to zero. Any other text goes through
-                // Convert.ToDecimal under the current culture, and non-numeric text throws inside
-                // the setter. For example, "12.50" gives 12.50 with a culture that uses "." as its
-                // decimal separator.
-                Cost = string.IsNullOrEmpty(mCostText) ? decimal.Zero : Convert.ToDecimal(mCostText);
-                // This writes the cost into the shared item as the user types, before Save runs,
-                // so the caller's item shows the new cost even when the save fails or the user
-                // goes back.
-                DreamItem.Cost = Cost;
+                // The text is read under the current culture; empty, partial or non-numeric text
+                // gives zero. For example, "12.50" gives 12.50 with a culture that uses "." as its
+                // decimal separator. The shared item takes the cost only once Save succeeds.
+                decimal.TryParse(mCostText, NumberStyles.Number, CultureInfo.CurrentCulture, out Cost);
             }
         }
 

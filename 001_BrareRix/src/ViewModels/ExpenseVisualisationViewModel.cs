@@ -169,10 +169,11 @@ namespace BrareRix.ViewModels
                         {
                             var model = item.Value;
 
-                            // No Expense entry yields a null Value, and Count would then throw.
+                            // No Expense entry, such as income only, yields a null Value and the
+                            // currency is skipped.
                             var expense = model.Transactions.FirstOrDefault((t) => t.Key.Equals(TransactionType.Expense)).Value;
 
-                            if (expense.Count() > 0)
+                            if (expense?.Count() > 0)
                             {
                                 var symbol = PlatformService.GetCurrencySymbol(model.Currency);
                                 var colorIndex = 0;

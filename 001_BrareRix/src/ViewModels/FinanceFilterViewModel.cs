@@ -389,14 +389,17 @@ namespace BrareRix.ViewModels
                             // count as a change.
                             if (DateTime.Parse(AppSettings.LastCreditDate).Date != DateTime.Parse(response.Filter.LastCreditDate).Date | AppSettings.IncomeRecurrance != response.Filter.Recurrance.ToString())
                             {
-                                // A differing server filter is stored as the suggestion, not
-                                // saved. It reaches the settings only if the user then taps Save.
+                                // A differing server filter is stored as the suggestion and shown
+                                // in the fields, not saved. It reaches the settings only if the
+                                // user then taps Save.
                                 suggestedFinanceFilter = new KeyValuePair<string, string>(response.Filter.LastCreditDate, response.Filter.Recurrance.ToString());
                                 // After the assignment above, the Value is never null because it
                                 // comes from ToString. Only a null LastCreditDate in the response
                                 // would take the else branch.
                                 if (suggestedFinanceFilter.Key != null & suggestedFinanceFilter.Value != null)
                                 {
+                                    LastCreditDate = suggestedFinanceFilter.Key;
+                                    Frequency = suggestedFinanceFilter.Value;
                                     PotentialSummary = HelperClasses.GetPotentialSummary(DateTime.Parse(suggestedFinanceFilter.Key), (IncomeRecurrance)Enum.Parse(typeof(IncomeRecurrance), suggestedFinanceFilter.Value));
                                 }
                                 else

@@ -135,7 +135,7 @@ namespace BrareRix.ViewModels
 
         #region Chart
 
-        private string mChartColor = "#fffff";
+        private string mChartColor = "#ffffff";
 
         public string ChartColor
         {

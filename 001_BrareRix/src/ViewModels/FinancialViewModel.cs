@@ -2,6 +2,7 @@ using Microsoft.AppCenter.Crashes;
 using MvvmCross.Core;
 using MvvmCross.Core.Navigation;
 using MvvmCross.Core.ViewModels;
+using BrareRix.CommandResults.Yodlee;
 using BrareRix.Commands;
 using BrareRix.Helper;
 using BrareRix.Models;
@@ -12,6 +13,7 @@ using BrareRix.Services;
 using BrareRix.ViewModels.Base;
 using BrareRix.ViewModels.Data.Items;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
@@ -44,10 +46,9 @@ namespace BrareRix.ViewModels
             PlatformService = platformService;
             CacheService = cacheService;
             ServiceRepository.ViewModelAction = this;
-            // The subscription's subscriber is the string nameof(FinancialViewModel), not this
-            // instance, so every "Refresh" message sent with that key reloads data. Nothing shown
-            // here unsubscribes.
-            MessagingCenter.Instance.Subscribe<string>(nameof(FinancialViewModel), "Refresh", obj =>
+            // Every "Refresh" message sent by a string reloads data. The subscriber is this
+            // instance, which MessagingCenter holds weakly, so it ends with the view model.
+            MessagingCenter.Instance.Subscribe<string>(this, "Refresh", obj =>
             {
                 LoadData();
             });
@@ -222,9 +223,9 @@ namespace BrareRix.ViewModels
                         var totalAvailable = response.Transaction.Sum(t => t.Value.CummulativeBalance);
                         var savingPotential = response.Transaction.Sum(t => t.Value.SavingPotential);
 
-                        // FirstOrDefault is dereferenced before the Count check below, so an empty
-                        // collection throws here instead of reaching the no-data branch.
-                        CacheService.Currency = Currency = PlatformService.GetCurrencySymbol(response.Transaction.FirstOrDefault().Value.Currency);
+                        // An empty collection has no first group, so its currency is null and
+                        // reads as the dollar sign before the no-data branch below.
+                        CacheService.Currency = Currency = PlatformService.GetCurrencySymbol(response.Transaction.FirstOrDefault().Value?.Currency);
                         // The cache values are assigned together with the screen values, so other
                         // screens see the same amounts.
                         CacheService.SavingAmount = SavingAmount = savingPotential;
@@ -241,11 +242,10 @@ namespace BrareRix.ViewModels
                             double incomeTotal = 0, expenseTotal = 0;
                             foreach (var t in response.Transaction)
                             {
-                                // Each group is expected to contain an Income entry. If it is
-                                // missing, FirstOrDefault returns a default pair whose null Value
-                                // makes the loop throw.
+                                // A group with no Income entry gives a default pair whose null
+                                // Value is read as an empty list.
                                 var incomeTransactions = t.Value.Transactions.FirstOrDefault(p => p.Key.Equals(TransactionType.Income));
-                                foreach (var transactionItem in incomeTransactions.Value)
+                                foreach (var transactionItem in incomeTransactions.Value ?? new List<YodleeTransactionGroup>())
                                 {
                                     Incomes.Add(new FinancialItemViewModel
                                     {
@@ -268,9 +268,9 @@ namespace BrareRix.ViewModels
                                     });
                                     incomeTotal += transactionItem.TotalValue;
                                 }
-                                // The same expectation applies to the Expense entry.
+                                // The same applies to the Expense entry.
                                 var expenseTransactions = t.Value.Transactions.FirstOrDefault(p => p.Key.Equals(TransactionType.Expense));
-                                foreach (var transactionItem in expenseTransactions.Value)
+                                foreach (var transactionItem in expenseTransactions.Value ?? new List<YodleeTransactionGroup>())
                                 {
                                     Expenses.Add(new FinancialItemViewModel
                                     {

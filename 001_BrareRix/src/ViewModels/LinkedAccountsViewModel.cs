@@ -275,6 +275,7 @@ namespace BrareRix.ViewModels
                         // empty state are recomputed from the remaining items, but the offline
                         // cache is not rewritten here.
                         Accounts.Remove(item);
+                        ShowHeader = Accounts.Count > 0 && Accounts.Any(a => !a.IsActive);
                         CanAddAccounts = AppManager.Instance.CanAddAccounts(Accounts.ToList());
                         HasNoAccount = Accounts.Count == 0;
                         await DisplayAlert(App.AppName, "Account unlinked", "Close");

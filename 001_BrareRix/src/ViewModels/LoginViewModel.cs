@@ -195,7 +195,7 @@ namespace BrareRix.ViewModels
                 {
                     if (result.ActionResult.Equals(LoginAction.UpdatePlatformAndLogin))
                     {
-                        if (await DisplayAlert(App.AppName, auth.Errors[0], "Proceed", "Cancel"))
+                        if (await DisplayAlert(App.AppName, result.Errors[0], "Proceed", "Cancel"))
                         {
                             ShowLoading();
                             var check = await AccountRepository.Login(Email, Password, LoginAction.UpdatePlatformAndLogin);
@@ -207,6 +207,7 @@ namespace BrareRix.ViewModels
                             {
                                 await HandleLogin(check);
                             }
+                            return;
                         }
                     }
                     await DisplayErrors(result.Errors);

@@ -99,7 +99,7 @@ namespace BrareRix.ViewModels
                 {
                     if (result.ActionResult.Equals(LoginAction.UpdatePlatformAndLogin))
                     {
-                        if (await DisplayAlert(App.AppName, auth.Errors[0], "Proceed", "Cancel"))
+                        if (await DisplayAlert(App.AppName, result.Errors[0], "Proceed", "Cancel"))
                         {
                             ShowLoading();
                             var check = await AccountRepository.Login(Email, Password, LoginAction.UpdatePlatformAndLogin);
@@ -114,6 +114,7 @@ namespace BrareRix.ViewModels
                                 AppSettings.YodleePassword = Password;
                                 await HandleLogin(check);
                             }
+                            return;
                         }
                     }
                     await DisplayErrors(result.Errors);

@@ -808,8 +808,8 @@ namespace BrareRix.ViewModels
                 }
                 else
                 {
-                    // The hasTransactions field is only ever set to true in this class, so this
-                    // reflects whether any load so far has found transactions.
+                    // LoadTransactions clears hasTransactions and sets it when this load found
+                    // transactions.
                     HasTransactions = hasTransactions;
                     ShowNoTransaction = !hasTransactions;
                 }
@@ -826,6 +826,7 @@ namespace BrareRix.ViewModels
             try
             {
                 ShowLoading();
+                hasTransactions = false;
                 if (hasActiveAccounts)
                 {
                     YodleeTransactionResponse response = await ServiceRepository.GetTransactions();
@@ -1055,9 +1056,8 @@ namespace BrareRix.ViewModels
                 var sumValue = 0.0;
                 foreach (var item in transactionResponse.Transaction)
                 {
-                    // Expects every entry to have an Expense group. A missing group gives a null
-                    // value here, and the catch below handles the resulting error.
-                    var ex = item.Value.Transactions.FirstOrDefault(t => t.Key.Equals(TransactionType.Expense)).Value;
+                    // An entry with no Expense group, such as income only, adds no rows.
+                    var ex = item.Value.Transactions.FirstOrDefault(t => t.Key.Equals(TransactionType.Expense)).Value ?? new List<YodleeTransactionGroup>();
                     // The total is per entry, so percents are shares of that entry's expenses. For
                     // example, 30 out of a total of 120 gives 25.
                     sumValue = ex.Sum(t => t.TotalValue);
@@ -1068,7 +1068,7 @@ namespace BrareRix.ViewModels
                             Category = e.Category,
                             Value = e.TotalValue,
                             Currency = currency,
-                            Percent = sumValue < 0 ? 0 : (e.TotalValue / sumValue) * 100,
+                            Percent = sumValue <= 0 ? 0 : (e.TotalValue / sumValue) * 100,
                             ModelColor = HelperClasses.GetColor(Colors, index),
                             TransactionItems = e.Items.Select(i => new TransactionItemViewModel
                             {

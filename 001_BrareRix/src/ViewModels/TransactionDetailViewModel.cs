@@ -86,7 +86,7 @@ namespace BrareRix.ViewModels
             transactionItem.IsPositive = ExpenseItemViewModel.IsPositive;
 
             var notes = await NavigationService.Navigate<ChangeTransactionCategoryViewModel, TransactionItemViewModel, ChangeTransactionResult>(transactionItem);
-            if (notes.Action == ChangeTransactionAction.Save) 
+            if (notes?.Action == ChangeTransactionAction.Save) 
             {
                 var items = ExpenseItemViewModel.TransactionItems;
                 // The removal only happens while at least one transaction would stay, so
