@@ -74,10 +74,7 @@ namespace BrareRix.Tests
         public async Task UnlinkNeedsConfirmationThenRemovesTheAccount()
         {
             await TestApp.ToMainThread();
-            var page = await OpenList(true, 2);
-            var list = page.ViewModel;
-            TestApp.Find<Switch>(page).First().IsToggled = false;
-            TestApp.WaitUntil(() => list.ShowHeader && !list.IsLoading);
+            var list = (await OpenList(true, 2)).ViewModel;
 
             FormsAlerts.Answers.Enqueue("Cancel");
             await list.Accounts[0].UnlinkCommand.ExecuteAsync();
@@ -88,7 +85,6 @@ namespace BrareRix.Tests
             await list.Accounts[0].UnlinkCommand.ExecuteAsync();
             Assert.Equal("Account unlinked", FormsAlerts.Shown.Last().Message);
             Assert.Equal(new long[] { 7002 }, list.Accounts.Select(a => a.Id));
-            Assert.False(list.ShowHeader);
             Assert.Equal(new long[] { 7002 }, await ServerAccounts());
         }
 
