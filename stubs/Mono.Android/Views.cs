@@ -1,7 +1,6 @@
 // Stand-in for Mono.Android's Android.Views and Android.Views.InputMethods (not served here), a
 // plain stand-in: an activity's window has a decor view with a window token; no soft keyboard is
-// ever shown. Android.Graphics.Drawables and Android.Service.Wallpaper have one placeholder type
-// each, for the using lines that name them.
+// ever shown.
 using System;
 using Android.Content;
 using Android.OS;
@@ -65,21 +64,5 @@ namespace Android.Views.InputMethods
 
         /// <summary>No keyboard is up here, so nothing is hidden: false, as Android answers then.</summary>
         public bool HideSoftInputFromWindow(IBinder windowToken, HideSoftInputFlags flags) => false;
-    }
-}
-
-namespace Android.Graphics.Drawables
-{
-    /// <summary>Placeholder: PlatformService names the namespace only.</summary>
-    public abstract class Drawable : Java.Lang.Object
-    {
-    }
-}
-
-namespace Android.Service.Wallpaper
-{
-    /// <summary>Placeholder: PlatformService names the namespace only.</summary>
-    public abstract class WallpaperService : Android.App.Service
-    {
     }
 }

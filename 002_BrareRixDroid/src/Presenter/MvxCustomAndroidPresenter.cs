@@ -27,7 +27,7 @@ namespace BrareRix.Droid.Presenter
             {
                 if (mFormsPagePresenter == null)
                 {
-                    mFormsPagePresenter = new BrareRix.Presenter.MvxFormCustomPresenter(FormsApplication);
+                    mFormsPagePresenter = new MvxFormCustomPresenter(FormsApplication);
                     Mvx.RegisterSingleton(mFormsPagePresenter);
                 }
 

@@ -4,9 +4,7 @@ using System.Globalization;
 using System.Linq;
 using Android.App;
 using Android.Content;
-using Android.Graphics.Drawables;
 using Android.Net;
-using Android.Service.Wallpaper;
 using Android.Views;
 using Android.Views.InputMethods;
 using Plugin.CurrentActivity;
@@ -65,11 +63,11 @@ namespace BrareRix.Droid.Services
             }
             else
             {
-                string code = string.Empty;
+                string symbol;
                 // An unknown code makes TryGetValue write null, so the caller gets null, not the
                 // code.
-                map.TryGetValue(currency, out code);
-                return code;
+                map.TryGetValue(currency, out symbol);
+                return symbol;
             }
         }
 
