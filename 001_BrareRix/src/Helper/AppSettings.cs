@@ -701,8 +701,8 @@ namespace BrareRix.Helper
                     if (userDevices.Any(p => Encryption.DecryptAes(p.Key).Equals(email)))
                     {
                         var record = userDevices.FirstOrDefault(p => Encryption.DecryptAes(p.Key).Equals(email));
-                        var device_ = Encryption.DecryptAes(record.Value);
-                        return device_.Equals(device);
+                        var savedDevice = Encryption.DecryptAes(record.Value);
+                        return savedDevice.Equals(device);
                     }
                     return false;
                 }

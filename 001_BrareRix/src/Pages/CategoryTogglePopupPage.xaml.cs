@@ -68,18 +68,18 @@ namespace BrareRix.Pages
                 // everything; switching it off changes nothing else.
                 if (item.Id == -1)
                 {
-                    if (toggleSwitch.IsToggled && this.BindingContext is ConfigureBudgetViewModel viewM)
+                    if (toggleSwitch.IsToggled && this.BindingContext is ConfigureBudgetViewModel configureBudgetViewModel)
                     {
-                        viewM.SelectAllCategories(toggleSwitch.IsToggled);
+                        configureBudgetViewModel.SelectAllCategories(toggleSwitch.IsToggled);
                     }
                 }
                 else
                 {
                     // Switching on any ordinary category clears the "all" selection. Switching one
                     // off has no side effect.
-                    if (toggleSwitch.IsToggled && this.BindingContext is ConfigureBudgetViewModel viewMod)
+                    if (toggleSwitch.IsToggled && this.BindingContext is ConfigureBudgetViewModel configureBudgetViewModel)
                     {
-                        viewMod.SelectAllCategories(false);
+                        configureBudgetViewModel.SelectAllCategories(false);
                     }
                 }
             }

@@ -42,18 +42,14 @@ namespace BrareRix.Repositories
             };
 
             // Sent as a public call: no signed-in session exists yet.
-            var response = await base.DoPost<LoginResponse>(ACCOUNT_LOGIN, data, false, runtime: runtime);
-
-            return response;
+            return await base.DoPost<LoginResponse>(ACCOUNT_LOGIN, data, false, runtime: runtime);
         }
 
         public async Task<LoginResponse> Login(LoginBindingModel command, string runtime = null)
         {
             // Posts the binding model as given; unlike the overload above, no device details are
             // added here.
-            var response = await DoPost<LoginResponse>(ACCOUNT_LOGIN, command, isAuthorized: false, runtime: runtime);
-
-            return response;
+            return await DoPost<LoginResponse>(ACCOUNT_LOGIN, command, isAuthorized: false, runtime: runtime);
         }
 
         public async Task<ApiResponse> Register(RegisterBindingModel model)
@@ -65,25 +61,19 @@ namespace BrareRix.Repositories
         {
             // Logout sends an empty body and needs the current session, so it must run before any
             // local sign-in state is cleared.
-            var responseTask = await base.DoPost<ApiResponse>(ACCOUNT_LOGOUT, new { }, isAuthorized: true);
-
-            return responseTask;
+            return await base.DoPost<ApiResponse>(ACCOUNT_LOGOUT, new { }, isAuthorized: true);
         }
 
         public async Task<ApiResponse> ForgotPassword(string email)
         {
-            var responseTask = await base.DoPost<ApiResponse>(ACCOUNT_PASSWORD_FORGOT, new { Email = email });
-
-            return responseTask;
+            return await base.DoPost<ApiResponse>(ACCOUNT_PASSWORD_FORGOT, new { Email = email });
         }
 
         public async Task<ApiResponse> DeleteAccount()
         {
             // Removes the account of the current session; no id is sent, so the session alone
             // picks the account.
-            var responseTask = await base.DoDelete<ApiResponse>(ACCOUNT_DELETE, isAuthorized: true);
-
-            return responseTask;
+            return await base.DoDelete<ApiResponse>(ACCOUNT_DELETE, isAuthorized: true);
         }
     }
 }

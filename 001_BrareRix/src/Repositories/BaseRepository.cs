@@ -59,10 +59,8 @@ namespace BrareRix.Repositories
             if (!AppSettings.IsConnected)
                 throw new NoInternetException(AppConstants.NoInternetMessage);
 
-            var responses = await url.WithTimeout(120)
+            return await url.WithTimeout(120)
                 .GetJsonAsync<T>();
-
-            return responses;
         }
 
         /// <summary>

@@ -42,11 +42,11 @@ namespace BrareRix.Repositories
 
 			// Whole periods left until the target date. Integer division drops a partial period:
 			// 45 days at a 30-day frequency gives 1 period.
-			var days = (int)timeSpan.Days / command.Frequency.GetDays();
+			var periods = timeSpan.Days / command.Frequency.GetDays();
 
 			// With no whole period left (target date passed, or nearer than one period), the full
 			// value is suggested as a single saving. Example: 1000 over 4 periods gives 250.
-			decimal suggestedSaving = days > 0 ? (dreamValue / days) : dreamValue;
+			decimal suggestedSaving = periods > 0 ? (dreamValue / periods) : dreamValue;
 
 			return new GetSuggestedSavingsResponse
 			{

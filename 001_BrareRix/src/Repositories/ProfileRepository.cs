@@ -16,9 +16,7 @@ namespace BrareRix.Repositories
 
         public async Task<UserResponse> GetCurrentProfile()
         {
-            var response = await DoGet<UserResponse>(BASE_PROFILE_API);
-
-            return response;
+            return await DoGet<UserResponse>(BASE_PROFILE_API);
         }
 
         /// <summary>
@@ -27,9 +25,7 @@ namespace BrareRix.Repositories
         /// </summary>
         public async Task<ApiResponse> UpdateProfile(object model)
         {
-            var response = await DoPut<ApiResponse>(BASE_PROFILE_API, model);
-
-            return response;
+            return await DoPut<ApiResponse>(BASE_PROFILE_API, model);
         }
     }
 }

@@ -27,30 +27,22 @@ namespace BrareRix.Repositories
 
         public async Task<YodleeAccountResponse> GetAccounts()
         {
-            var response = await DoGet<YodleeAccountResponse>(YODLEE_YODLEE_ACCOUNT);
-
-            return response;
+            return await DoGet<YodleeAccountResponse>(YODLEE_YODLEE_ACCOUNT);
         }
 
         public async Task<YodleeCategoryResponse> GetCategories()
         {
-            var response = await DoGet<YodleeCategoryResponse>(YODLEE_YODLEE_CATEGORY);
-
-            return response;
+            return await DoGet<YodleeCategoryResponse>(YODLEE_YODLEE_CATEGORY);
         }
 
         public async Task<YodleeCobrandResponse> GetCobrand()
         {
-            var response = await DoGet<YodleeCobrandResponse>(YODLEE_YODLEE_COBRAND);
-
-            return response;
+            return await DoGet<YodleeCobrandResponse>(YODLEE_YODLEE_COBRAND);
         }
 
         public async Task<YodleeTransactionResponse> GetTransactions()
         {
-            var response = await DoGet<YodleeTransactionResponse>(YODLEE_YODLEE_TRANSACTION);
-
-            return response;
+            return await DoGet<YodleeTransactionResponse>(YODLEE_YODLEE_TRANSACTION);
         }
 
         /// <summary>
@@ -59,23 +51,17 @@ namespace BrareRix.Repositories
         /// </summary>
         public async Task<YodleeTransactionResponse> GetTransactions(IncomeRecurrance recurrance)
         {
-            var response = await DoGet<YodleeTransactionResponse>($"{YODLEE_YODLEE_TRANSACTION}/{(int)recurrance}");
-
-            return response;
+            return await DoGet<YodleeTransactionResponse>($"{YODLEE_YODLEE_TRANSACTION}/{(int)recurrance}");
         }
 
         public async Task<ApiResponse> UpdateTransaction(UpdateTransactionCommand command)
         {
-            var response = await DoPut<ApiResponse>(YODLEE_YODLEE_TRANSACTION, command);
-
-            return response;
+            return await DoPut<ApiResponse>(YODLEE_YODLEE_TRANSACTION, command);
         }
 
         public async Task<YodleeUserResponse> GetUser()
         {
-            var response = await DoGet<YodleeUserResponse>(YODLEE_YODLEE_USER);
-
-            return response;
+            return await DoGet<YodleeUserResponse>(YODLEE_YODLEE_USER);
         }
 
         /// <summary>
@@ -84,9 +70,7 @@ namespace BrareRix.Repositories
         /// </summary>
         public async Task<YodleeFastlinkResponse> GetYodleeFastlink(string locale)
         {
-            var response = await DoGet<YodleeFastlinkResponse>($"{YODLEE_YODLEE_FASTLINK}/{locale}");
-
-            return response;
+            return await DoGet<YodleeFastlinkResponse>($"{YODLEE_YODLEE_FASTLINK}/{locale}");
         }
 
         /// <summary>
@@ -94,9 +78,7 @@ namespace BrareRix.Repositories
         /// </summary>
         public async Task<ApiResponse> RegisterYodleeAccount()
         {
-            var response = await DoPost<ApiResponse>(YODLEE_YODLEE_REGISTER, null);
-
-            return response;
+            return await DoPost<ApiResponse>(YODLEE_YODLEE_REGISTER, null);
         }
 
         /// <summary>
@@ -104,9 +86,7 @@ namespace BrareRix.Repositories
         /// </summary>
         public async Task<ApiResponse> UnlinkAccount(YodleeUnlinkAccountCommandV2 command)
         {
-            var response = await DoDelete<ApiResponse>(YODLEE_YODLEE_ACCOUNT_UNLINK, command);
-
-            return response;
+            return await DoDelete<ApiResponse>(YODLEE_YODLEE_ACCOUNT_UNLINK, command);
         }
 
         /// <summary>
@@ -114,9 +94,7 @@ namespace BrareRix.Repositories
         /// </summary>
         public async Task<ApiResponse> UnregisterYodleeAccount()
         {
-            var response = await DoPut<ApiResponse>(YODLEE_YODLEE_UNREGISTER, null);
-
-            return response;
+            return await DoPut<ApiResponse>(YODLEE_YODLEE_UNREGISTER, null);
         }
     }
 }

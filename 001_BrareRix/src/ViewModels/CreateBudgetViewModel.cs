@@ -200,9 +200,9 @@ namespace BrareRix.ViewModels
 					await DisplayAlert("", string.Join(Environment.NewLine, response.Errors), "Close");
 				}
 			}
-			catch(NoInternetException exPolicy)
+			catch(NoInternetException ex)
 			{
-				await DisplayAlert("", exPolicy.Message, "Close");
+				await DisplayAlert("", ex.Message, "Close");
 			}
 			catch (Exception ex)
 			{

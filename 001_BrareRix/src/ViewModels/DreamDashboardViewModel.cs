@@ -162,7 +162,7 @@ namespace BrareRix.ViewModels
                     var currentDreams = new List<DreamItemViewModel>();
                     var completedDreams = new List<DreamItemViewModel>();
 
-                    decimal absolute = 0;
+                    decimal runningTotal = 0;
 
                     foreach (var dream in response.Dreams)
                     {
@@ -193,8 +193,8 @@ namespace BrareRix.ViewModels
                             // dream. For current dreams costing 100, 250 and 50 it becomes 100,
                             // 350 and 400, so each value is what must be saved before that dream
                             // is affordable. Completed dreams do not add to the total.
-                            item.RealCost = absolute + dream.Cost;
-                            absolute += dream.Cost;
+                            item.RealCost = runningTotal + dream.Cost;
+                            runningTotal += dream.Cost;
                         }
                         else
                         {
@@ -337,9 +337,8 @@ namespace BrareRix.ViewModels
                         CacheService.SavingAmount.ToDecimal());
                     // Both settings are parsed without validation. A missing or malformed value
                     // throws, and the exception reaches the caller's catch.
-                    DateTime availableDate = HelperClasses.GetAvailableDate(System.DateTime.Parse(AppSettings.LastCreditDate),
+                    DateTime availableBy = HelperClasses.GetAvailableDate(System.DateTime.Parse(AppSettings.LastCreditDate),
                                 (IncomeRecurrance) Enum.Parse(typeof(IncomeRecurrance), AppSettings.IncomeRecurrance), period);
-                    var availableBy = availableDate;
                     availableBy = availableBy.ToLocalTime();
 
                     TotalAvailableByText = availableBy.ToString("MMM dd yyyy");
@@ -417,11 +416,11 @@ namespace BrareRix.ViewModels
 
         private void UpdateRealCost()
         {
-            decimal absolute = 0;
+            decimal runningTotal = 0;
             foreach (var dream in CurrentDreams)
             {
-                dream.RealCost = absolute + dream.Cost;
-                absolute += dream.Cost;
+                dream.RealCost = runningTotal + dream.Cost;
+                runningTotal += dream.Cost;
                 dream.Caculate();
             }
         }

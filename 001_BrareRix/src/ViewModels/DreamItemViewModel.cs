@@ -305,7 +305,7 @@ namespace BrareRix.ViewModels
                         if (cacheService.SavingAmount > 0)
                         {
                             // get next available by date and its remaining time
-                            var recurring =
+                            var period =
                                 HelperClasses.GetPeriod(RealCost - cacheService.AvailableAmount.ToDecimal(),
                                     cacheService.SavingAmount.ToDecimal());
 
@@ -315,7 +315,7 @@ namespace BrareRix.ViewModels
                                 HelperClasses.GetAvailableDate(
                                     DateTime.Parse(AppSettings.LastCreditDate),
                                     (IncomeRecurrance) Enum.Parse(typeof(IncomeRecurrance), AppSettings.IncomeRecurrance),
-                                    recurring);
+                                    period);
                             var now = DateTime.Now;
                             var isLess = false;
                             var timeString = string.Empty;

@@ -22,24 +22,24 @@ namespace BrareRix.ViewModels
         #region Init
 
         private readonly IDreamRepository DreamRepository;
-        private readonly IProfileRepository ProfileRepositoty;
+        private readonly IProfileRepository ProfileRepository;
         private readonly IYodleeRepository ServiceRepository;
 
         public EditDreamViewModel(
              IMvxNavigationService navigationService,
              IDialogService dialogService,
             IDreamRepository dreamRepository,
-            IProfileRepository profileRepositoty,
+            IProfileRepository profileRepository,
             IYodleeRepository serviceRepository) : base(navigationService, dialogService)
         {
             DreamRepository = dreamRepository;
-            ProfileRepositoty = profileRepositoty;
+            ProfileRepository = profileRepository;
             ServiceRepository = serviceRepository;
             // Each repository gets this view model as its ViewModelAction so repository calls can
             // report back to this screen.
             DreamRepository.ViewModelAction = this;
             ServiceRepository.ViewModelAction = this;
-            ProfileRepositoty.ViewModelAction = this;
+            ProfileRepository.ViewModelAction = this;
         }
 
         public IEditDreamView View { get; set; }
@@ -222,13 +222,13 @@ namespace BrareRix.ViewModels
                     await DisplayAlert(App.AppName, apiResponse.Errors[0], "Close");
                 }
             }
-            catch (NoInternetException x)
+            catch (NoInternetException ex)
             {
-                await DisplayAlert(string.Empty, x.Message, "Close");
+                await DisplayAlert(string.Empty, ex.Message, "Close");
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                Crashes.TrackError(x);
+                Crashes.TrackError(ex);
                 await DisplayAlert(string.Empty, "Could not process your request at the moment", "Close");
             }
             finally
@@ -263,13 +263,13 @@ namespace BrareRix.ViewModels
                     }
                 }
             }
-            catch (NoInternetException x)
+            catch (NoInternetException ex)
             {
-                await DisplayAlert(string.Empty, x.Message, "Close");
+                await DisplayAlert(string.Empty, ex.Message, "Close");
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                Crashes.TrackError(x);
+                Crashes.TrackError(ex);
                 await DisplayAlert(string.Empty, "Could not process your request at the moment", "Close");
             }
             finally
@@ -308,13 +308,13 @@ namespace BrareRix.ViewModels
                     await DisplayAlert(App.AppName, apiResponse.Message, "Close");
                 }
             }
-            catch (NoInternetException x)
+            catch (NoInternetException ex)
             {
-                await DisplayAlert(string.Empty, x.Message, "Close");
+                await DisplayAlert(string.Empty, ex.Message, "Close");
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                Crashes.TrackError(x);
+                Crashes.TrackError(ex);
                 await DisplayAlert(string.Empty, "Could not process your request at the moment", "Close");
             }
             finally
@@ -336,24 +336,24 @@ namespace BrareRix.ViewModels
             try
             {
                 ShowLoading();
-                var yzResponse = await ServiceRepository.GetCategories();
-                if (yzResponse.IsSuccess)
+                var categoriesResponse = await ServiceRepository.GetCategories();
+                if (categoriesResponse.IsSuccess)
                 {
                     // Category names are sorted alphabetically for the picker. If the request
                     // fails, the picker is not filled, but the current category is still shown.
-                    View?.LoadCategories(yzResponse.TransactionCategory.Select(c => c.Category).OrderBy(cw => cw).ToList());
+                    View?.LoadCategories(categoriesResponse.TransactionCategory.Select(c => c.Category).OrderBy(cw => cw).ToList());
                 }
                 // This is set after the categories load so the picker can match the goal's saved
                 // category.
                 Category = DreamItem.Category;
             }
-            catch (NoInternetException x)
+            catch (NoInternetException ex)
             {
-                await DisplayAlert(string.Empty, x.Message, "Close");
+                await DisplayAlert(string.Empty, ex.Message, "Close");
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                Crashes.TrackError(x);
+                Crashes.TrackError(ex);
                 await DisplayAlert(string.Empty, "Could not process your request at the moment", "Close");
             }
             finally

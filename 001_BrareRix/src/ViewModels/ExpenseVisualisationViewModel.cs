@@ -265,7 +265,7 @@ namespace BrareRix.ViewModels
             LoadData();
         }
 
-        private void Message_FilterChange(string obj)
+        private void Message_FilterChange(string sender)
         {
             LoadData();
         }

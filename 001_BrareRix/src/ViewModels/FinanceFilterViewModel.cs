@@ -318,7 +318,7 @@ namespace BrareRix.ViewModels
                     {
                         // Each item gets this view model as its parent, which lets it call back
                         // into ToogleAccountState.
-                        var accountss = response.Account
+                        var accounts = response.Account
                             .Select(r => new LinkedAccountItemViewModel
                             {
                                 Id = r.Id,
@@ -338,7 +338,7 @@ namespace BrareRix.ViewModels
                             }).ToList();
                         // The whole collection is replaced rather than filled item by item, so the
                         // binding gets one property change.
-                        Accounts = new ObservableCollection<LinkedAccountItemViewModel>(accountss);
+                        Accounts = new ObservableCollection<LinkedAccountItemViewModel>(accounts);
                         // Keeps an offline copy of the linked accounts that were just loaded.
                         AppSettings.SaveOfflineLinkedAccounts(Accounts.ToOfflineAccount());
                     }

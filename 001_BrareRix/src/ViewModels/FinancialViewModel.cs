@@ -48,7 +48,7 @@ namespace BrareRix.ViewModels
             ServiceRepository.ViewModelAction = this;
             // Every "Refresh" message sent by a string reloads data. The subscriber is this
             // instance, which MessagingCenter holds weakly, so it ends with the view model.
-            MessagingCenter.Instance.Subscribe<string>(this, "Refresh", obj =>
+            MessagingCenter.Instance.Subscribe<string>(this, "Refresh", sender =>
             {
                 LoadData();
             });
@@ -65,10 +65,10 @@ namespace BrareRix.ViewModels
             var navigationPage = Application.Current.MainPage as NavigationPage;
             if (navigationPage != null)
             {
-                var mainPage = navigationPage.CurrentPage as DashBoardPage;
-                if (mainPage != null)
+                var dashBoardPage = navigationPage.CurrentPage as DashBoardPage;
+                if (dashBoardPage != null)
                 {
-                    DashBoardViewModel = mainPage.ViewModel;
+                    DashBoardViewModel = dashBoardPage.ViewModel;
                 }
             }
             AppManager.Instance.TrackEvent("Navigate to Financial management");
@@ -353,13 +353,13 @@ namespace BrareRix.ViewModels
                     IsShowAvailableSection = !IsNoData;
                 }
             }
-            catch (NoInternetException x)
+            catch (NoInternetException ex)
             {
-                await DisplayAlert(string.Empty, x.Message, "Close");
+                await DisplayAlert(string.Empty, ex.Message, "Close");
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                Crashes.TrackError(x);
+                Crashes.TrackError(ex);
                 await DisplayAlert(string.Empty, "Could not process your request at the moment", "Close");
             }
             finally

@@ -370,7 +370,7 @@ namespace BrareRix.ViewModels
             }
         }
 
-        private async Task ShowFinanceFilterScreen(string lastCrediDate, string recurrance)
+        private async Task ShowFinanceFilterScreen(string lastCreditDate, string recurrance)
         {
             try
             {
@@ -379,7 +379,7 @@ namespace BrareRix.ViewModels
                 // Passes the server's date and recurrence to the filter screen as the key and
                 // value of the pair.
                 await NavigationService.Navigate<FinanceFilterViewModel, KeyValuePair<string, string>>(
-                    new KeyValuePair<string, string>(lastCrediDate, recurrance));
+                    new KeyValuePair<string, string>(lastCreditDate, recurrance));
             }
             catch(Exception ex)
             {

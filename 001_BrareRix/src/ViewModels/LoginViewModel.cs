@@ -117,14 +117,14 @@ namespace BrareRix.ViewModels
                     if (result.ActionResult.Equals(LoginAction.UpdatePlatformAndLogin))
                     {
                         ShowLoading();
-                        var check = await AccountRepository.Login(Email, Password, LoginAction.UpdatePlatformAndLogin);
-                        if (!check.IsSuccess)
+                        var updateResult = await AccountRepository.Login(Email, Password, LoginAction.UpdatePlatformAndLogin);
+                        if (!updateResult.IsSuccess)
                         {
-                            await DisplayErrors(check.Errors);
+                            await DisplayErrors(updateResult.Errors);
                             return;
                         }
 
-                        await HandleLogin(check);
+                        await HandleLogin(updateResult);
                         return;
                     }
                     await DisplayErrors(result.Errors);
@@ -172,7 +172,7 @@ namespace BrareRix.ViewModels
                 }
 
                 ShowLoading();
-                var auth = await AccountRepository.Register(new RegisterBindingModel
+                var registerResult = await AccountRepository.Register(new RegisterBindingModel
                 {
                     Email = Email,
                     Password = Password,
@@ -182,10 +182,10 @@ namespace BrareRix.ViewModels
                         DeviceID = AppSettings.DeviceId
                     }
                 });
-                if (!auth.IsSuccess)
+                if (!registerResult.IsSuccess)
                 {
                     HideLoading();
-                    await DisplayErrors(auth.Errors);
+                    await DisplayErrors(registerResult.Errors);
                     return;
                 }
 
@@ -198,14 +198,14 @@ namespace BrareRix.ViewModels
                         if (await DisplayAlert(App.AppName, result.Errors[0], "Proceed", "Cancel"))
                         {
                             ShowLoading();
-                            var check = await AccountRepository.Login(Email, Password, LoginAction.UpdatePlatformAndLogin);
-                            if (!check.IsSuccess)
+                            var updateResult = await AccountRepository.Login(Email, Password, LoginAction.UpdatePlatformAndLogin);
+                            if (!updateResult.IsSuccess)
                             {
-                                await DisplayErrors(check.Errors);
+                                await DisplayErrors(updateResult.Errors);
                             }
                             else
                             {
-                                await HandleLogin(check);
+                                await HandleLogin(updateResult);
                             }
                             return;
                         }

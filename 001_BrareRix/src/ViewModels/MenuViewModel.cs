@@ -73,10 +73,10 @@ namespace BrareRix.ViewModels
             var navPage = Application.Current.MainPage as NavigationPage;
             if (navPage != null)
             {
-                var dashBoardVm = navPage.CurrentPage as DashBoardPage;
-                if (dashBoardVm != null)
+                var dashBoardPage = navPage.CurrentPage as DashBoardPage;
+                if (dashBoardPage != null)
                 {
-                    DashBoardViewModel = dashBoardVm.ViewModel;
+                    DashBoardViewModel = dashBoardPage.ViewModel;
                 }
             }
             // LoadData is async void and is not awaited, so Initialize returns before the profile

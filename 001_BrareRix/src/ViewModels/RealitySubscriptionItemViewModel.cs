@@ -42,13 +42,13 @@ namespace BrareRix.ViewModels
                 var subscriptions = AppSettings.GetSubscriptions(false);
                 if (subscriptions != null)
                 {
-                    foreach(var t in subscriptions)
+                    foreach(var subscription in subscriptions)
                     {
                         // Throws if a stored subscription has a null Name.
-                        if(t.Name.Equals(this.Name))
+                        if(subscription.Name.Equals(this.Name))
                         {
-                            State = t.State;
-                            switch(t.State)
+                            State = subscription.State;
+                            switch(subscription.State)
                             {
                                 // Expired and Cancelled fall through to the buy label, and the
                                 // colours set by an earlier Active read stay as they were.

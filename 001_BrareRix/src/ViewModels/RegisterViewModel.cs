@@ -76,7 +76,7 @@ namespace BrareRix.ViewModels
                 }
 
                 ShowLoading();
-                var auth = await AccountRepository.Register(new RegisterBindingModel
+                var registerResult = await AccountRepository.Register(new RegisterBindingModel
                 {
                     Email = Email,
                     Password = Password,
@@ -86,10 +86,10 @@ namespace BrareRix.ViewModels
                         DeviceID = AppSettings.DeviceId
                     }
                 });
-                if (!auth.IsSuccess)
+                if (!registerResult.IsSuccess)
                 {
                     HideLoading();
-                    await DisplayErrors(auth.Errors);
+                    await DisplayErrors(registerResult.Errors);
                     return;
                 }
 
@@ -102,17 +102,17 @@ namespace BrareRix.ViewModels
                         if (await DisplayAlert(App.AppName, result.Errors[0], "Proceed", "Cancel"))
                         {
                             ShowLoading();
-                            var check = await AccountRepository.Login(Email, Password, LoginAction.UpdatePlatformAndLogin);
-                            if (!check.IsSuccess)
+                            var updateResult = await AccountRepository.Login(Email, Password, LoginAction.UpdatePlatformAndLogin);
+                            if (!updateResult.IsSuccess)
                             {
-                                await DisplayErrors(check.Errors);
+                                await DisplayErrors(updateResult.Errors);
                             }
                             else
                             {
-                                AppSettings.AccessToken = check.Authentication.AccessToken;
+                                AppSettings.AccessToken = updateResult.Authentication.AccessToken;
                                 AppSettings.YodleeAccount = Email;
                                 AppSettings.YodleePassword = Password;
-                                await HandleLogin(check);
+                                await HandleLogin(updateResult);
                             }
                             return;
                         }

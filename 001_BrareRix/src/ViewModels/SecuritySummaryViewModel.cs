@@ -39,11 +39,11 @@ namespace BrareRix.ViewModels
             base.InitFromBundle(parameters);
         }
 
-        private bool mshowContinue = true;
+        private bool mShowContinue = true;
         public bool ShowContinue
         {
-            get { return mshowContinue; }
-            set { SetProperty(ref mshowContinue, value); }
+            get { return mShowContinue; }
+            set { SetProperty(ref mShowContinue, value); }
         }
 
         private string mSummary = "Keeping your information safe and secure is the most important thing to us. We use bank level security and industry standards to ensure this";

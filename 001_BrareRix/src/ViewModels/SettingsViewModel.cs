@@ -157,8 +157,7 @@ namespace BrareRix.ViewModels
             // The list is replaced before the selection so the fallback search in
             // SelectedLocaleItem looks at the current list.
             Locales = AppManager.Instance.GetSupportedLocale();
-            var item = Locales.FirstOrDefault(l => l.Value.Equals(AppSettings.Locale));
-            SelectedLocaleItem = item;
+            SelectedLocaleItem = Locales.FirstOrDefault(l => l.Value.Equals(AppSettings.Locale));
             AppManager.Instance.TrackEvent("Navigate to Settings", null);
         }
 

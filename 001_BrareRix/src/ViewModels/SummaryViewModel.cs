@@ -664,8 +664,7 @@ namespace BrareRix.ViewModels
                 IsLoaded = 1;
                 // hh is the 12-hour clock and the format has no AM/PM marker, so 9 in the morning
                 // and 9 in the evening print the same.
-                var time = DateTime.Now.ToString("MMM dd hh:mm:ss");
-                LastSyncText = "Last synced " + time;
+                LastSyncText = "Last synced " + DateTime.Now.ToString("MMM dd hh:mm:ss");
             }
         }
 
@@ -861,10 +860,10 @@ namespace BrareRix.ViewModels
                                 CacheService.AvailableAmount = availableAmount;
                                 AvailableAmount = availableAmount;
                                 HasFinancialSection = true;
-                                // Expenses must be rebuilt before UpdateVisualazation, which sums
+                                // Expenses must be rebuilt before UpdateVisualization, which sums
                                 // Expenses for the centre text.
                                 EvaluateExpenses(response);
-                                UpdateVisualazation();
+                                UpdateVisualization();
                                 hasTransactions = true;
 
                                 // Throws when AppSettings.IncomeRecurrance does not name an
@@ -895,8 +894,8 @@ namespace BrareRix.ViewModels
                     {
                         // When IsSuccess is false the first error is logged. The message check
                         // below still reads response.Message.
-                        var str = response.IsSuccess ? response.Message : response.Errors[0];
-                        Crashes.TrackError(new Exception("Get accounts response: " + str));
+                        var responseText = response.IsSuccess ? response.Message : response.Errors[0];
+                        Crashes.TrackError(new Exception("Get accounts response: " + responseText));
                         HasFinancialSection = false;
                         if (response.Message.Equals(AppConstants.NoTransactions))
                             TutorialMessage =
@@ -942,24 +941,24 @@ namespace BrareRix.ViewModels
                     HasHighestDream = response.Dreams.Count > 0;
                     if (HasHighestDream)
                     {
-                        var d = response.Dreams.First();
+                        var dream = response.Dreams.First();
                         HighestDream = new DreamItemViewModel();
-                        HighestDream.Id = d.Id;
-                        HighestDream.Title = d.Title;
+                        HighestDream.Id = dream.Id;
+                        HighestDream.Title = dream.Title;
                         HighestDream.Currency = CacheService.Currency;
-                        HighestDream.Cost = d.Cost;
-                        HighestDream.Category = d.Category;
-                        HighestDream.Description = d.Description;
+                        HighestDream.Cost = dream.Cost;
+                        HighestDream.Category = dream.Category;
+                        HighestDream.Description = dream.Description;
                         // The stored date is converted to local time before it is displayed and
                         // used in the calculation.
-                        HighestDream.TargetDate = d.TargetDate.ToLocalTime();
-                        HighestDream.Priority = d.Priority;
-                        HighestDream.IsCompleted = d.IsComplete;
+                        HighestDream.TargetDate = dream.TargetDate.ToLocalTime();
+                        HighestDream.Priority = dream.Priority;
+                        HighestDream.IsCompleted = dream.IsComplete;
                         HighestDream.ParentViewModel = this;
                         HighestDream.IsHighestPriority = true;
                         HighestDream.IsLinkedAccounts = isLinkedAccount;
                         // RealCost starts equal to Cost before Caculate runs.
-                        HighestDream.RealCost = d.Cost;
+                        HighestDream.RealCost = dream.Cost;
                         HighestDream.Caculate();
                         // Must run after Caculate, because it reads HighestDream.Percent.
                         CheckDreamStatus();
@@ -1057,20 +1056,20 @@ namespace BrareRix.ViewModels
                 foreach (var item in transactionResponse.Transaction)
                 {
                     // An entry with no Expense group, such as income only, adds no rows.
-                    var ex = item.Value.Transactions.FirstOrDefault(t => t.Key.Equals(TransactionType.Expense)).Value ?? new List<YodleeTransactionGroup>();
+                    var expenseGroups = item.Value.Transactions.FirstOrDefault(t => t.Key.Equals(TransactionType.Expense)).Value ?? new List<YodleeTransactionGroup>();
                     // The total is per entry, so percents are shares of that entry's expenses. For
                     // example, 30 out of a total of 120 gives 25.
-                    sumValue = ex.Sum(t => t.TotalValue);
-                    foreach (var e in ex)
+                    sumValue = expenseGroups.Sum(t => t.TotalValue);
+                    foreach (var expenseGroup in expenseGroups)
                     {
                         Expenses.Add(new ExpenseItemViewModel
                         {
-                            Category = e.Category,
-                            Value = e.TotalValue,
+                            Category = expenseGroup.Category,
+                            Value = expenseGroup.TotalValue,
                             Currency = currency,
-                            Percent = sumValue <= 0 ? 0 : (e.TotalValue / sumValue) * 100,
+                            Percent = sumValue <= 0 ? 0 : (expenseGroup.TotalValue / sumValue) * 100,
                             ModelColor = HelperClasses.GetColor(Colors, index),
-                            TransactionItems = e.Items.Select(i => new TransactionItemViewModel
+                            TransactionItems = expenseGroup.Items.Select(i => new TransactionItemViewModel
                             {
                                 Label = i.Label,
                                 Value = i.Value,
@@ -1096,7 +1095,7 @@ namespace BrareRix.ViewModels
         /// <summary>
         /// Sets the chart caption and centre value from the filter dates and the current Expenses.
         /// </summary>
-        private void UpdateVisualazation()
+        private void UpdateVisualization()
         {
             // Both dates must be stored as yyyy-MM-dd, otherwise ParseExact throws. They are
             // parsed with the invariant culture, so device settings do not matter.

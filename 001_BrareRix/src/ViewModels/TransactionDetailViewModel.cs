@@ -85,8 +85,8 @@ namespace BrareRix.ViewModels
             // category before navigating.
             transactionItem.IsPositive = ExpenseItemViewModel.IsPositive;
 
-            var notes = await NavigationService.Navigate<ChangeTransactionCategoryViewModel, TransactionItemViewModel, ChangeTransactionResult>(transactionItem);
-            if (notes?.Action == ChangeTransactionAction.Save) 
+            var changeResult = await NavigationService.Navigate<ChangeTransactionCategoryViewModel, TransactionItemViewModel, ChangeTransactionResult>(transactionItem);
+            if (changeResult?.Action == ChangeTransactionAction.Save) 
             {
                 var items = ExpenseItemViewModel.TransactionItems;
                 // The removal only happens while at least one transaction would stay, so
@@ -102,11 +102,11 @@ namespace BrareRix.ViewModels
                     TransactionCountText = Transactions.Count > 1 ? $"Transactions ({Transactions.Count})" : $"Transaction ({Transactions.Count})";
                     // The symbol comes from the first transaction's currency and is applied to the
                     // whole sum, so all transactions are assumed to share a currency.
-                    TotalAmountText = PlatformService.GetCurrencySymbol(Transactions.First().Currency) + Transactions.Sum(ex => ex.Value).ToShortString();
+                    TotalAmountText = PlatformService.GetCurrencySymbol(Transactions.First().Currency) + Transactions.Sum(tr => tr.Value).ToShortString();
                 }
                 else
                 {
-                    Category = notes.Category;
+                    Category = changeResult.Category;
                 }
 
                 // Every screen subscribed to "Refresh" reloads its totals after the category change;
@@ -128,7 +128,7 @@ namespace BrareRix.ViewModels
             Transactions = new ObservableCollection<TransactionItemViewModel>(transactionItems);
             SuggestionTransactions = new ObservableCollection<string>(transactionItems.Select(tr => tr.Label));
             TransactionCountText = Transactions.Count > 1 ? $"Transactions ({Transactions.Count})" : $"Transaction ({Transactions.Count})";
-            TotalAmountText = PlatformService.GetCurrencySymbol(Transactions.First().Currency) + Transactions.Sum(ex => ex.Value).ToShortString();
+            TotalAmountText = PlatformService.GetCurrencySymbol(Transactions.First().Currency) + Transactions.Sum(tr => tr.Value).ToShortString();
         }
 
         /// <summary>

@@ -44,11 +44,11 @@ namespace BrareRix.ViewModels.Base
             ChangePresentation(new CloseMasterDetailPageHint { ViewModel = this });
         }
 
-        public async Task DisplayAlert(string title, string message, string canncel)
+        public async Task DisplayAlert(string title, string message, string cancel)
         {
             // If DialogService is null, the conditional access yields a null task and awaiting it
             // throws NullReferenceException, so the service must be supplied.
-            await DialogService?.ShowMessage(title, message, canncel);
+            await DialogService?.ShowMessage(title, message, cancel);
         }
 
         public async Task<bool> DisplayAlert(string title, string message, string positiveText, string negativeText)

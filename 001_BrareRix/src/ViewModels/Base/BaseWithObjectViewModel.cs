@@ -39,11 +39,11 @@ namespace BrareRix.ViewModels.Base
             set => SetProperty(ref mHeaderTitle, value);
         }
 
-        protected async Task DisplayAlert(string title, string message, string canncel)
+        protected async Task DisplayAlert(string title, string message, string cancel)
         {
             // Awaiting the conditional access throws if DialogService is null, so the constructor
             // must get a service.
-            await DialogService?.ShowMessage(title, message, canncel);
+            await DialogService?.ShowMessage(title, message, cancel);
         }
         protected async Task<bool> DisplayAlert(string title, string message, string positiveText, string negativeText)
         {

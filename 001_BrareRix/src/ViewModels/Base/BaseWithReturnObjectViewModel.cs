@@ -38,11 +38,11 @@ namespace BrareRix.ViewModels.Base
             set => SetProperty(ref mHeaderTitle, value);
         }
 
-        protected async Task DisplayAlert(string title, string message, string canncel)
+        protected async Task DisplayAlert(string title, string message, string cancel)
         {
             // A null DialogService makes this await throw, because the conditional access produces
             // a null task.
-            await DialogService?.ShowMessage(title, message, canncel);
+            await DialogService?.ShowMessage(title, message, cancel);
         }
         protected async Task<bool> DisplayAlert(string title, string message, string positiveText, string negativeText)
         {
