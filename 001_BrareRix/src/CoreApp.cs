@@ -17,7 +17,7 @@ namespace BrareRix
         public override void Initialize()
         {
             Mvx.RegisterType<IAccountRepository, AccountRepository>();
-            Mvx.RegisterType<IUserPreferencesRepository, UserPreferencesRespository>();
+            Mvx.RegisterType<IUserPreferencesRepository, UserPreferencesRepository>();
             Mvx.RegisterType<ISubscriptionRepository, SubscriptionRepository>();
             Mvx.RegisterType<IBudgetRepository, BudgetRepository>();
             Mvx.RegisterType<IDreamRepository, DreamRepository>();

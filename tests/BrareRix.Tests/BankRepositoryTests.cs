@@ -43,7 +43,7 @@ namespace BrareRix.Tests
             var saver = (await yodlee.GetAccounts()).Account.Single(a => a.Id == 7002);
 
             // The answer suggests a filter from the pay credits: the latest 2 days ago, 14 days apart.
-            var toggled = (await new UserPreferencesRespository().ToggleAccountState(new ToggleAccountStateCommand { Account = saver, State = false })).Succeeded();
+            var toggled = (await new UserPreferencesRepository().ToggleAccountState(new ToggleAccountStateCommand { Account = saver, State = false })).Succeeded();
             Assert.Equal((DateTime.UtcNow.Date.AddDays(-2).ToString("yyyy-MM-dd"), "Fortnightly"), (toggled.Filter.LastCreditDate, toggled.Filter.Recurrance));
             Assert.False((await yodlee.GetAccounts()).Account.Single(a => a.Id == 7002).IsActive);
             var summary = await Summary();

@@ -205,7 +205,7 @@ namespace BrareRix.Tests
             Assert.Equal("$ -120.5 $ 1K Total spent in 7 days", $"{summary.SavingAmountText} {summary.AvailableAmountText} {summary.TotalSpentText}");
             Assert.Equal(new[] { "Groceries $120.5" }, summary.Expenses.Select(e => $"{e.Category} {e.ValueText}"));
 
-            var saved = (await new UserPreferencesRespository().GetFinanceFilter()).Succeeded().Filter;
+            var saved = (await new UserPreferencesRepository().GetFinanceFilter()).Succeeded().Filter;
             Assert.Equal($"{payDay:yyyy-MM-dd} Weekly", $"{saved.LastCreditDate} {saved.Recurrance}");
             Assert.Equal($"{payDay:yyyy-MM-dd} Weekly {payDay.AddDays(-7):yyyy-MM-dd}", $"{AppSettings.LastCreditDate} {AppSettings.IncomeRecurrance} {AppSettings.From}");
             Assert.Empty(FormsAlerts.Shown);

@@ -52,7 +52,7 @@ namespace BrareRix.Tests
         public async Task FinanceFilterReadsBackAsPut()
         {
             await ApiServer.SignInNewUser();
-            var preferences = new UserPreferencesRespository();
+            var preferences = new UserPreferencesRepository();
             var lastCredit = DateTime.UtcNow.Date.AddDays(-16).ToString("yyyy-MM-dd");
 
             (await preferences.UpdateFinancialFilter(new UpdateFinancialFilterCommand { LastCreditDate = lastCredit, Recurrance = IncomeRecurrance.Fortnightly })).Succeeded();

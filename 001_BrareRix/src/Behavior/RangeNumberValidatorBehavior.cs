@@ -23,10 +23,10 @@ namespace BrareRix.Behavior
         /// <summary>
         /// Valided Already ?
         /// </summary>
-        public bool IsValided
+        public bool IsValidated
         {
-            get { return (bool)GetValue(IsValidedProperty); }
-            private set { this.SetValue(IsValidedPropertyKey, value); }
+            get { return (bool)GetValue(IsValidatedProperty); }
+            private set { this.SetValue(IsValidatedPropertyKey, value); }
         }
 
 
@@ -68,7 +68,7 @@ namespace BrareRix.Behavior
         /// <param name="e"></param>
         void Entry_Focused(object sender, FocusEventArgs e)
         {
-            IsValided = true;
+            IsValidated = true;
             if (!e.IsFocused)
                 IsValid = !string.IsNullOrWhiteSpace(((Entry)sender).Text);
         }
@@ -80,9 +80,9 @@ namespace BrareRix.Behavior
         /// <param name="e"></param>
         void Bindable_Unfocused(object sender, FocusEventArgs e)
         {
-            // On leaving the field IsValided copies IsValid, so it ends up false only after an
+            // On leaving the field IsValidated copies IsValid, so it ends up false only after an
             // invalid entry loses focus.
-            IsValided = IsValid;
+            IsValidated = IsValid;
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace BrareRix.Behavior
         /// <param name="e">Text Changed Event Arg</param>
         void bindable_TextChanged(object sender, TextChangedEventArgs e)
         {
-            IsValided = true;
+            IsValidated = true;
             // Blank text returns here and leaves IsValid as it was.
             if (string.IsNullOrEmpty(e.NewTextValue) || string.IsNullOrWhiteSpace(e.NewTextValue))
                 return;
@@ -143,12 +143,12 @@ namespace BrareRix.Behavior
         /// </summary>
         public static readonly BindableProperty IsValidProperty = IsValidPropertyKey.BindableProperty;
 
-        static readonly BindablePropertyKey IsValidedPropertyKey = BindableProperty.CreateReadOnly("IsValided", typeof(bool), typeof(RangeNumberValidatorBehavior), true);
+        static readonly BindablePropertyKey IsValidatedPropertyKey = BindableProperty.CreateReadOnly("IsValidated", typeof(bool), typeof(RangeNumberValidatorBehavior), true);
 
         /// <summary>
         /// Is Valided Field
         /// </summary>
-        public static readonly BindableProperty IsValidedProperty = IsValidedPropertyKey.BindableProperty;
+        public static readonly BindableProperty IsValidatedProperty = IsValidatedPropertyKey.BindableProperty;
 
         /// <summary>
         /// Max Field

@@ -26,7 +26,7 @@ namespace BrareRix.Helper
             set => Settings.AddOrUpdateValue("Locale", value);
         }
 
-        public static string PushBugetId
+        public static string PushBudgetId
         {
             // When unset, the empty default is passed straight to decryption.
             get => Encryption.DecryptAes(Settings.GetValueOrDefault("PushBugetId", string.Empty));
@@ -238,12 +238,12 @@ namespace BrareRix.Helper
         /// </summary>
         public static string GetPushBudgetId()
         {
-            return PushBugetId;
+            return PushBudgetId;
         }
 
         public static void SetPushBudgetId(string pushBudgetId)
         {
-            PushBugetId = pushBudgetId;
+            PushBudgetId = pushBudgetId;
         }
         public static int GetPushDreamId()
         {

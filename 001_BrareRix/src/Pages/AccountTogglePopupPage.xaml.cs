@@ -51,7 +51,7 @@ namespace BrareRix.Pages
                 {
                     // Toggled also fires when the binding sets IsToggled, so only a state that
                     // AppSettings reports as changed is forwarded.
-                    await (BindingContext as FinanceFilterViewModel).ToogleAccountState(new Models.YodleeAccount()
+                    await (BindingContext as FinanceFilterViewModel).ToggleAccountState(new Models.YodleeAccount()
                     {
                         Id = account.Id,
                         AccountName = account.AccountName,

@@ -23,7 +23,7 @@ namespace BrareRix.Pages
 
             // Set here rather than in the constructor, so the form starts loading only once the
             // view model has been set.
-            webView.Source = ViewModel.EmbeddedHtmlText;
+            webView.Source = ViewModel.FeedbackUrl;
         }
     }
 }

@@ -28,7 +28,7 @@ namespace BrareRix.Pages
                 return;
             }
 
-            var accepted = await ViewModel.ToogleAccountState(new YodleeAccount
+            var accepted = await ViewModel.ToggleAccountState(new YodleeAccount
             {
                 Id = account.Id,
                 ProviderAccountId = account.ProviderAccountId,

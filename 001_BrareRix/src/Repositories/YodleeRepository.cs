@@ -15,34 +15,34 @@ namespace BrareRix.Repositories
     {
         private static string BASE_YODLEE_API = AppConstants.ApiBaseUrl + "/api/yodlee";
 
-        private static string YODLEE_YODLEE_COBRAND = BASE_YODLEE_API + "/cobrand/session";
-        private static string YODLEE_YODLEE_USER = BASE_YODLEE_API + "/user/session";
-        private static string YODLEE_YODLEE_ACCOUNT = BASE_YODLEE_API + "/user/accounts";
-        private static string YODLEE_YODLEE_ACCOUNT_UNLINK = BASE_YODLEE_API + "/user/account/unlink";
-        private static string YODLEE_YODLEE_TRANSACTION = BASE_YODLEE_API + "/transaction";
-        private static string YODLEE_YODLEE_CATEGORY = BASE_YODLEE_API + "/transaction/categories";
-        private static string YODLEE_YODLEE_REGISTER = BASE_YODLEE_API + "/user/register";
-        private static string YODLEE_YODLEE_UNREGISTER = BASE_YODLEE_API + "/user/unregister";
-        private static string YODLEE_YODLEE_FASTLINK = BASE_YODLEE_API + "/user/fastlink";
+        private static string YODLEE_COBRAND = BASE_YODLEE_API + "/cobrand/session";
+        private static string YODLEE_USER = BASE_YODLEE_API + "/user/session";
+        private static string YODLEE_ACCOUNT = BASE_YODLEE_API + "/user/accounts";
+        private static string YODLEE_ACCOUNT_UNLINK = BASE_YODLEE_API + "/user/account/unlink";
+        private static string YODLEE_TRANSACTION = BASE_YODLEE_API + "/transaction";
+        private static string YODLEE_CATEGORY = BASE_YODLEE_API + "/transaction/categories";
+        private static string YODLEE_REGISTER = BASE_YODLEE_API + "/user/register";
+        private static string YODLEE_UNREGISTER = BASE_YODLEE_API + "/user/unregister";
+        private static string YODLEE_FASTLINK = BASE_YODLEE_API + "/user/fastlink";
 
         public async Task<YodleeAccountResponse> GetAccounts()
         {
-            return await DoGet<YodleeAccountResponse>(YODLEE_YODLEE_ACCOUNT);
+            return await DoGet<YodleeAccountResponse>(YODLEE_ACCOUNT);
         }
 
         public async Task<YodleeCategoryResponse> GetCategories()
         {
-            return await DoGet<YodleeCategoryResponse>(YODLEE_YODLEE_CATEGORY);
+            return await DoGet<YodleeCategoryResponse>(YODLEE_CATEGORY);
         }
 
         public async Task<YodleeCobrandResponse> GetCobrand()
         {
-            return await DoGet<YodleeCobrandResponse>(YODLEE_YODLEE_COBRAND);
+            return await DoGet<YodleeCobrandResponse>(YODLEE_COBRAND);
         }
 
         public async Task<YodleeTransactionResponse> GetTransactions()
         {
-            return await DoGet<YodleeTransactionResponse>(YODLEE_YODLEE_TRANSACTION);
+            return await DoGet<YodleeTransactionResponse>(YODLEE_TRANSACTION);
         }
 
         /// <summary>
@@ -51,17 +51,17 @@ namespace BrareRix.Repositories
         /// </summary>
         public async Task<YodleeTransactionResponse> GetTransactions(IncomeRecurrance recurrance)
         {
-            return await DoGet<YodleeTransactionResponse>($"{YODLEE_YODLEE_TRANSACTION}/{(int)recurrance}");
+            return await DoGet<YodleeTransactionResponse>($"{YODLEE_TRANSACTION}/{(int)recurrance}");
         }
 
         public async Task<ApiResponse> UpdateTransaction(UpdateTransactionCommand command)
         {
-            return await DoPut<ApiResponse>(YODLEE_YODLEE_TRANSACTION, command);
+            return await DoPut<ApiResponse>(YODLEE_TRANSACTION, command);
         }
 
         public async Task<YodleeUserResponse> GetUser()
         {
-            return await DoGet<YodleeUserResponse>(YODLEE_YODLEE_USER);
+            return await DoGet<YodleeUserResponse>(YODLEE_USER);
         }
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace BrareRix.Repositories
         /// </summary>
         public async Task<YodleeFastlinkResponse> GetYodleeFastlink(string locale)
         {
-            return await DoGet<YodleeFastlinkResponse>($"{YODLEE_YODLEE_FASTLINK}/{locale}");
+            return await DoGet<YodleeFastlinkResponse>($"{YODLEE_FASTLINK}/{locale}");
         }
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace BrareRix.Repositories
         /// </summary>
         public async Task<ApiResponse> RegisterYodleeAccount()
         {
-            return await DoPost<ApiResponse>(YODLEE_YODLEE_REGISTER, null);
+            return await DoPost<ApiResponse>(YODLEE_REGISTER, null);
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace BrareRix.Repositories
         /// </summary>
         public async Task<ApiResponse> UnlinkAccount(YodleeUnlinkAccountCommandV2 command)
         {
-            return await DoDelete<ApiResponse>(YODLEE_YODLEE_ACCOUNT_UNLINK, command);
+            return await DoDelete<ApiResponse>(YODLEE_ACCOUNT_UNLINK, command);
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace BrareRix.Repositories
         /// </summary>
         public async Task<ApiResponse> UnregisterYodleeAccount()
         {
-            return await DoPut<ApiResponse>(YODLEE_YODLEE_UNREGISTER, null);
+            return await DoPut<ApiResponse>(YODLEE_UNREGISTER, null);
         }
     }
 }

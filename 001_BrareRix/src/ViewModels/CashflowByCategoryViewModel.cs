@@ -384,7 +384,7 @@ namespace BrareRix.ViewModels
 				}
 				else
 				{
-					if (res.Message.Equals("No transactions"))
+					if (res.Message.Equals(AppConstants.NoTransactions))
 					{
 						TutorialMessage =
 							"Looks like there are no transactions, slide the menu from the left try changing the financial filter from SETTINGS menu";

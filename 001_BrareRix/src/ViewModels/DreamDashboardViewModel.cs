@@ -200,7 +200,7 @@ namespace BrareRix.ViewModels
                         {
                             completedDreams.Add(item);
                         }
-                        item.Caculate();
+                        item.Calculate();
                     }
                     // The list is sorted by Priority only after RealCost has been set. If the
                     // response order differs from priority order, the running totals follow the
@@ -244,7 +244,7 @@ namespace BrareRix.ViewModels
                 {
                     if (item.IsHighestPriority)
                     {
-                        item.Caculate();
+                        item.Calculate();
                     }
                 }
                 else if (action == Action.Delete)
@@ -262,7 +262,7 @@ namespace BrareRix.ViewModels
                 {
                     item.Complete();
 
-                    item.Caculate();
+                    item.Calculate();
 
                     CurrentDreams.Remove(item);
                     IsNoDream = CurrentDreams.Count == 0;
@@ -421,7 +421,7 @@ namespace BrareRix.ViewModels
             {
                 dream.RealCost = runningTotal + dream.Cost;
                 runningTotal += dream.Cost;
-                dream.Caculate();
+                dream.Calculate();
             }
         }
 

@@ -155,7 +155,7 @@ namespace BrareRix.ViewModels
         public int Id { get; set; }
         public string Category { get; set; }
         public string Description { get; set; }
-        public string Availableby { get; set; }
+        public string AvailableBy { get; set; }
         public int Priority { get; set; }
         public DateTime? CompleteDate { get; set; }
         public bool IsExpired { get; set; }
@@ -266,7 +266,7 @@ namespace BrareRix.ViewModels
         /// savings, then applies the colour status. IsExpired is reset here and never set true in
         /// this method.
         /// </summary>
-        public void Caculate()
+        public void Calculate()
         {
             IsExpired = false;
             if (!IsCompleted)

@@ -18,7 +18,7 @@ namespace BrareRix.ViewModels
         public bool IsComplete { get; set; }
     }
 
-    public class DreamDashbaordVm
+    public class DreamDashboardVm
     {
         public int Id { get; set; }
         public string Title { get; set; }
@@ -26,7 +26,7 @@ namespace BrareRix.ViewModels
         public string TargetDate { get; set; }
         public string Category { get; set; }
         public string Description { get; set; }
-        public string Availableby { get; set; }
+        public string AvailableBy { get; set; }
         public int Priority { get; set; }
     }
 

@@ -220,7 +220,7 @@ namespace BrareRix.ViewModels
                 {
                     // Reached when Transaction or its Values is null; the server's message chooses
                     // which hint to show.
-                    if (response.Message.Equals("No transactions"))
+                    if (response.Message.Equals(AppConstants.NoTransactions))
                     {
                         TutorialMessage = "Looks like there are no transactions, slide the menu from the left try changing the financial filter from SETTINGS menu";
                     }

@@ -8,18 +8,18 @@ namespace BrareRix.ViewModels
 {
     /// <summary>
     /// Shows an embedded feedback form. The page is given only the form address held in
-    /// EmbeddedHtmlText.
+    /// FeedbackUrl.
     /// </summary>
     public class FeedbackViewModel : BaseViewModel
     {
         /// <summary>
-        /// The view loads this value as a web address, even though the property name says HTML.
+        /// The view loads this value as a web address.
         /// </summary>
-        private string mEmbeddedHtmlText = "https://forms.example/feedback";
-        public string EmbeddedHtmlText
+        private string mFeedbackUrl = "https://forms.example/feedback";
+        public string FeedbackUrl
         {
-            get => mEmbeddedHtmlText;
-            set => SetProperty(ref mEmbeddedHtmlText, value);
+            get => mFeedbackUrl;
+            set => SetProperty(ref mFeedbackUrl, value);
         }
 
         public FeedbackViewModel(IMvxNavigationService navigationService, IDialogService dialogService) : base(navigationService, dialogService)

@@ -317,7 +317,7 @@ namespace BrareRix.ViewModels
                     if (response.Account != null)
                     {
                         // Each item gets this view model as its parent, which lets it call back
-                        // into ToogleAccountState.
+                        // into ToggleAccountState.
                         var accounts = response.Account
                             .Select(r => new LinkedAccountItemViewModel
                             {
@@ -364,7 +364,7 @@ namespace BrareRix.ViewModels
         /// Returns true only when the server accepted the new state. On any failure an alert is
         /// shown and false is returned.
         /// </summary>
-        public async Task<bool> ToogleAccountState(YodleeAccount account, bool state)
+        public async Task<bool> ToggleAccountState(YodleeAccount account, bool state)
         {
             try
             {

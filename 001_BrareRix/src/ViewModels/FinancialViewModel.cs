@@ -327,7 +327,7 @@ namespace BrareRix.ViewModels
                         // The exact server message "No transactions" chooses the filter hint. Any
                         // other message points the user to activating an account. A null Message
                         // throws and ends up in the general catch.
-                        if (response.Message.Equals("No transactions"))
+                        if (response.Message.Equals(AppConstants.NoTransactions))
                         {
                             TutorialMessage = "Looks like there are no transactions, slide the menu from the left try changing the financial filter from SETTINGS menu";
                         }
@@ -341,7 +341,7 @@ namespace BrareRix.ViewModels
                 }
                 else
                 {
-                    if (response.Message.Equals("No transactions"))
+                    if (response.Message.Equals(AppConstants.NoTransactions))
                     {
                         TutorialMessage = "Looks like there are no transactions, slide the menu from the left try changing the financial filter from SETTINGS menu";
                     }

@@ -301,7 +301,7 @@ namespace BrareRix.ViewModels
             }
         }
 
-        public async Task<bool> ToogleAccountState(YodleeAccount account, bool state)
+        public async Task<bool> ToggleAccountState(YodleeAccount account, bool state)
         {
             try 
             {

@@ -24,7 +24,7 @@ namespace BrareRix.ViewModels
         private readonly IYodleeRepository ServiceRepository;
         private readonly ICacheService CacheService;
 
-        private Color mTestColor;
+        private Color mAppColor;
         private string mEmail;
         private string mPassword;
         private bool mCanBack;
@@ -51,13 +51,13 @@ namespace BrareRix.ViewModels
         public override void ViewAppearing()
         {
             base.ViewAppearing();
-            TestColor = Color.FromHex(AppConfiguration.Instance.AppColor);
+            AppColor = Color.FromHex(AppConfiguration.Instance.AppColor);
         }
 
-        public Color TestColor
+        public Color AppColor
         {
-            get { return mTestColor; }
-            set { SetProperty(ref mTestColor, value); }
+            get { return mAppColor; }
+            set { SetProperty(ref mAppColor, value); }
         }
 
         public string Email

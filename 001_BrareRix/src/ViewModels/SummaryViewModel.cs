@@ -957,10 +957,10 @@ namespace BrareRix.ViewModels
                         HighestDream.ParentViewModel = this;
                         HighestDream.IsHighestPriority = true;
                         HighestDream.IsLinkedAccounts = isLinkedAccount;
-                        // RealCost starts equal to Cost before Caculate runs.
+                        // RealCost starts equal to Cost before Calculate runs.
                         HighestDream.RealCost = dream.Cost;
-                        HighestDream.Caculate();
-                        // Must run after Caculate, because it reads HighestDream.Percent.
+                        HighestDream.Calculate();
+                        // Must run after Calculate, because it reads HighestDream.Percent.
                         CheckDreamStatus();
                     }
                 }

@@ -19,7 +19,7 @@ namespace BrareRix.ViewModels.Data.Items
         private string mCurrentValueText = "0";
         private double mPercent;
         private string mPercentText = "0.00%";
-        private Color mProcessColor = Color.FromHex("#18d17b");
+        private Color mProgressColor = Color.FromHex("#18d17b");
         public MvxViewModel ParentViewModel { get; set; }
         public BudgetVm BudgetVm { get; set; }
 
@@ -89,14 +89,14 @@ namespace BrareRix.ViewModels.Data.Items
                 // 100 and NaN also fall through to red.
                 if (value < 50)
                 {
-                    ProcessColor = Color.FromHex("#18d17b");
+                    ProgressColor = Color.FromHex("#18d17b");
                 }
                 else if(value < 75)
                 {
-                    ProcessColor = Color.FromHex("#fcfc5d");
+                    ProgressColor = Color.FromHex("#fcfc5d");
                 } else
                 {
-                    ProcessColor = Color.FromHex("#ff4040");
+                    ProgressColor = Color.FromHex("#ff4040");
                 }
             }
         }
@@ -107,10 +107,10 @@ namespace BrareRix.ViewModels.Data.Items
             set { SetProperty(ref mPercentText, value); }
         }
 
-        public Color ProcessColor
+        public Color ProgressColor
         {
-            get { return mProcessColor; }
-            set { SetProperty(ref mProcessColor, value); }
+            get { return mProgressColor; }
+            set { SetProperty(ref mProgressColor, value); }
         }
 
         public IMvxAsyncCommand DetailCommand

@@ -11,7 +11,7 @@ namespace BrareRix.Repositories
     /// All three endpoints hang off one preferences base path. The paths are read once, when the
     /// type is first used.
     /// </summary>
-    public class UserPreferencesRespository : BaseRepository, IUserPreferencesRepository
+    public class UserPreferencesRepository : BaseRepository, IUserPreferencesRepository
     {
         /// <summary>
         /// These are static field initializers, so they are built once per app domain. A later
